@@ -1,0 +1,27 @@
+using ChainedPuzzles;
+
+namespace UpdatedExtraSettings.Managers.ScanManagers;
+
+/// <summary>
+/// Groups the bioscan cores of a single chained puzzle so they can be checked as one.
+/// </summary>
+internal class ClusterScanManager
+{
+    public List<CP_Bioscan_Core> BioscanCores = new List<CP_Bioscan_Core>();
+    private ChainedPuzzleInstance _instance;
+
+    public ClusterScanManager(ChainedPuzzleInstance instance)
+    {
+        _instance = instance;
+
+        // Registering a second manager for the same instance throws, since Dictionary.Add rejects
+        // duplicate keys.
+        SyncScanManager.Current.RegisterScanManager(instance, this);
+    }
+
+    public void RegisterBioscanCore(CP_Bioscan_Core core) => BioscanCores.Add(core);
+    /// <summary>
+    /// True only once every core has finished; an empty list also returns true.
+    /// </summary>
+    public bool AreAllScansActive() => BioscanCores.All(core => core.State.status == eBioscanStatus.Finished);
+}

@@ -1,0 +1,24 @@
+using GameData;
+using UnityEngine;
+
+namespace UpdatedExtraSettings.PluginInfo
+{
+    /// <summary>
+    /// Builds a single black pixel texture when created; Trigger does nothing.
+    /// </summary>
+    public class ToggleBlindPlayerEventHandler : ICustomEventHandler
+    {
+        private Texture2D texture;
+        public ToggleBlindPlayerEventHandler()
+        {
+            texture = new Texture2D(1, 1);
+            texture.SetPixel(0, 0, Color.black);
+            texture.Apply();
+            PluginSetup.LogSource.LogDebug($"{nameof(ToggleBlindPlayerEventHandler)} has been created");
+        }
+
+        public void Trigger(ExtendedWardenData data)
+        {
+        }
+    }
+}
