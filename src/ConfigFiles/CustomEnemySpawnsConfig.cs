@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UpdatedExtraSettings.PluginInfo;
 using static UpdatedExtraSettings.ConfigFiles.Extras;
-using static UpdatedExtraSettings.ConfigFiles.ExtraConfigInfo;
+using UpdatedExtraSettings.ConfigFiles.ExtraConfigInfo;
 
 namespace UpdatedExtraSettings.ConfigFiles
 {

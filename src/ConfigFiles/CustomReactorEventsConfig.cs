@@ -1,6 +1,6 @@
 using static UpdatedExtraSettings.ConfigFiles.Extras;
 using System.Collections.Generic;
-using static UpdatedExtraSettings.ConfigFiles.ExtraConfigInfo;
+using UpdatedExtraSettings.ConfigFiles.ExtraConfigInfo;
 using UpdatedExtraSettings.GameScripts;
 
 namespace UpdatedExtraSettings.ConfigFiles

@@ -3,7 +3,7 @@ using GameData;
 using LevelGeneration;
 using SNetwork;
 using UpdatedExtraSettings.ConfigFiles;
-using UpdatedExtraSettings.ConfigFiles.Extras;
+using static UpdatedExtraSettings.ConfigFiles.Extras;
 using UpdatedExtraSettings.GameScripts.ReactorEvents;
 using UpdatedExtraSettings.Managers;
 using UpdatedExtraSettings.PluginInfo;

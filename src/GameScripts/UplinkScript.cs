@@ -1,5 +1,5 @@
 using LevelGeneration;
-using UpdatedExtraSettings.ConfigFiles.Extras;
+using static UpdatedExtraSettings.ConfigFiles.Extras;
 using UpdatedExtraSettings.Managers;
 using UpdatedExtraSettings.Patches.ActionClasses;
 using UpdatedExtraSettings.PluginInfo;

@@ -4,14 +4,14 @@ using ChainedPuzzles;
 using GameData;
 using LevelGeneration;
 using TMPro;
-using UpdatedExtraSettings.ConfigFiles.Extras;
+using static UpdatedExtraSettings.ConfigFiles.Extras;
 using UpdatedExtraSettings.Patches;
 using static UpdatedExtraSettings.PluginInfo.PluginSetup;
 
 namespace UpdatedExtraSettings.Managers;
 
 // -------------------------------------------------- MY MANAGER -------------------------------------------------- //
-public class ExtraManager
+public static class ExtraManager
 {
     public static DummyStruct DummyStruct = new DummyStruct();
 
@@ -68,7 +68,7 @@ public class ExtraManager
         LogSource.LogDebug("Syncing the uint value");
     }
 
-    public static void CallWardenEventsFromList(List<WardenObjectiveEventData> events)
+    public static void CallWardenEventsFromList(this List<WardenObjectiveEventData> events)
     {
         // Events fire in list order.
         if (events.Count == 0) return;

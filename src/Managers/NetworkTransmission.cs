@@ -1,7 +1,7 @@
 using System.Text.Json.Serialization;
 using GTFO.API;
 using SNetwork;
-using UpdatedExtraSettings.ConfigFiles.Extras;
+using static UpdatedExtraSettings.ConfigFiles.Extras;
 using UpdatedExtraSettings.Patches.ActionClasses;
 using UpdatedExtraSettings.GameScripts.WardenObjectives;
 using UnityEngine;

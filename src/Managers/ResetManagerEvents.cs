@@ -1,5 +1,5 @@
 using SNetwork;
-using UpdatedExtraSettings.ConfigFiles.Extras;
+using static UpdatedExtraSettings.ConfigFiles.Extras;
 
 namespace UpdatedExtraSettings.Managers;
 

@@ -7,7 +7,7 @@ using System;
 using System.Collections;
 using UnityEngine;
 using BepInEx.Unity.IL2CPP.Utils.Collections;
-using static UpdatedExtraSettings.PluginInfo;
+using UpdatedExtraSettings.PluginInfo;
 using static UpdatedExtraSettings.PluginInfo.PluginSetup;
 using static UpdatedExtraSettings.PluginInfo.RandomAlarmConfigSetup;
 using static UpdatedExtraSettings.PluginInfo.WardenEventExtensions;
@@ -120,7 +120,7 @@ namespace UpdatedExtraSettings.Patches
             // either way because the prefix returns true.
             if (WardenEventExtensions.TryGetData(eData, out var eventData))
             {
-                var type = eData.Type;
+                var type = (eCustomWardenEventType)eData.Type;
                 CoroutineManager.StartCoroutine(ExecuteEvent(type, eventData, currentDuration).WrapToIl2Cpp());
             }
 

@@ -3,7 +3,7 @@ using HarmonyLib;
 using LevelGeneration;
 using System.Collections.Generic;
 using UnityEngine;
-using UpdatedExtraSettings.ConfigFiles.Extras;
+using static UpdatedExtraSettings.ConfigFiles.Extras;
 
 namespace UpdatedExtraSettings.Patches
 {
@@ -154,7 +154,7 @@ namespace UpdatedExtraSettings.Patches
         /// </summary>
         public static bool Prefix(CellMenu.CM_PageExpeditionSuccess __instance) 
         {
-            if (!PluginInfo.ToggleFakeEndScreen.FakeWinScreenActive) return true;
+            if (!PluginInfo.Handlers.ToggleFakeEndScreen.FakeWinScreenActive) return true;
             
             // Every report starts hidden, and only slots that hold a player are blinked back in
             // below. Empty slots therefore stay invisible.
@@ -461,7 +461,7 @@ namespace UpdatedExtraSettings.Patches
             // Portals are registered by the spawn node's layer, while PortalSetup matches configs
             // by OriginLayer. Registering the same zone twice throws, because Add rejects
             // duplicate keys.
-            PluginInfo.PortalActivatorEventHandler.Portals.Add(new GlobalZoneIndex(__instance.SpawnNode.m_zone.DimensionIndex, __instance.SpawnNode.LayerType, __instance.SpawnNode.m_zone.LocalIndex), __instance);
+            PluginInfo.Handlers.PortalActivatorEventHandler.Portals.Add(new GlobalZoneIndex(__instance.SpawnNode.m_zone.DimensionIndex, __instance.SpawnNode.LayerType, __instance.SpawnNode.m_zone.LocalIndex), __instance);
             OnPortalSetup?.Invoke(__instance);
         }
 

@@ -9,6 +9,8 @@ using UpdatedExtraSettings.GameScripts.Misc;
 using UpdatedExtraSettings.Managers;
 using UpdatedExtraSettings.Patches;
 using UpdatedExtraSettings.Patches.ActionClasses;
+using UpdatedExtraSettings.PluginInfo.Handlers;
+using WardenEventInfo = UpdatedExtraSettings.ConfigFiles.WardenEventInfo;
 
 namespace UpdatedExtraSettings.PluginInfo
 {

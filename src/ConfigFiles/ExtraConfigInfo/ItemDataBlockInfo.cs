@@ -50,7 +50,7 @@ public static class ItemDataBlockExtensions
     }
 
     // Returns false if the not found, or null
-    public static bool TryGetData(ItemDataBlock itemData, out ItemDataBlockInfo extendedItemData)
+    public static bool TryGetData(this ItemDataBlock itemData, out ItemDataBlockInfo extendedItemData)
     {
         if (CustomItemDataBlocks.TryGetValue(itemData.persistentID, out var holder))
         {

@@ -10,6 +10,7 @@ using System.Collections;
 using HarmonyLib;
 using UpdatedExtraSettings.PluginInfo;
 using BepInEx.Unity.IL2CPP.Utils.Collections;
+using ExtraConfigInfo = UpdatedExtraSettings.ConfigFiles.ExtraConfigInfo;
 
 namespace UpdatedExtraSettings.GameScripts.Misc
 {

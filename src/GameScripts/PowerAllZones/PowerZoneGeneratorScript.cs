@@ -1,9 +1,8 @@
 using LevelGeneration;
 using UnityEngine;
-using UpdatedExtraSettings.ConfigFiles.Extras;
+using static UpdatedExtraSettings.ConfigFiles.Extras;
 using UpdatedExtraSettings.Managers;
 using UpdatedExtraSettings.Managers.PowerOnZones;
-using UpdatedExtraSettings.Waves;
 
 namespace UpdatedExtraSettings.GameScripts.PowerAllZones
 {

@@ -3,7 +3,7 @@ using LevelGeneration;
 using System;
 using System.Security.Cryptography;
 using UnityEngine;
-using UpdatedExtraSettings.ConfigFiles.Extras;
+using static UpdatedExtraSettings.ConfigFiles.Extras;
 using UpdatedExtraSettings.PluginInfo;
 using System.Collections.Generic;
 using SNetwork;
@@ -100,6 +100,21 @@ namespace UpdatedExtraSettings.GameScripts.ReactorEvents
 				// Completion is reported only after the whole output queue has played.
 				reactorScript.OnEventComplete(Index, eventsOnComplete);
 			});
+		}
+
+		/// <summary>
+		/// Solving the backdoor scan completes the task; with a mid-wave scan, the first scan starts it
+		/// and solving that one completes the task.
+		/// </summary>
+		private void ConfigureChainedPuzzles()
+		{
+			if (puzzleInstanceMid != null)
+			{
+				puzzleInstance.OnPuzzleSolved += new Action(HandleMidWaveEvent);
+				puzzleInstanceMid.OnPuzzleSolved += new Action(HandleOnCompleteEvent);
+			}
+			else
+				puzzleInstance.OnPuzzleSolved += new Action(HandleOnCompleteEvent);
 		}
 
 		private void HandleMidWaveEvent()

@@ -34,6 +34,34 @@ namespace UpdatedExtraSettings.GameScripts.TerminalPortal
 
 		public NetworkVariable<bool> commandUsedNV = new NetworkVariable<bool>(false);
 
+		/// <summary>
+		/// Adds the configured command to the terminal. Using it runs the OnCommandInput events and starts
+		/// the scan (in Update); solving the scan opens the portal to its target.
+		/// </summary>
+		public void Setup(LG_ComputerTerminal terminal, LG_DimensionPortal portal, PortalTerminalCommandSecondaryConfig config)
+		{
+			_terminal = terminal;
+			_portal = portal;
+			CommandSlot = config.TerminalCommandInfo.TerminalCommandSlot;
+			puzzleData = ChainedPuzzleDataBlock.GetBlock(config.TerminalCommandInfo.ChainedPuzzleID != 0 ? config.TerminalCommandInfo.ChainedPuzzleID : 4);
+			puzzleInstance = ChainedPuzzleManager.CreatePuzzleInstance(puzzleData, terminal.SpawnNode.m_area, terminal.m_wardenObjectiveSecurityScanAlign.position, terminal.m_wardenObjectiveSecurityScanAlign);
+			puzzleInstance.OnPuzzleSolved += (Action)(() =>
+			{
+				pItemData_Custom itemData = default;
+				_portal.SetPortalKeyInserted(ref itemData);
+			});
+			Patches.TerminalCommandInterpreter_RC_PF.OnCommandReceived += (cmd, inputLine, param1, param2, interpreter) =>
+			{
+				if (interpreter.m_terminal == _terminal && cmd == CommandSlot) config.OnCommandInput.CallWardenEventsFromList();
+			};
+			ResetManager.CheckpointEvents.Add(this);
+
+			terminal.AddLine($"<color=orange>MAINTENANCE TERMINAL FOR PORTAL_{portal.m_serialNumber}</color>");
+			terminal.AddLine("");
+			terminal.m_command.AddCommand(CommandSlot, config.TerminalCommandInfo.TerminalCommand, config.TerminalCommandInfo.CommandDescription, TERM_CommandRule.OnlyOnce);
+			PluginSetup.LogSource.LogDebug($"Setting up {terminal.PublicName} with PORTAL_{portal.m_serialNumber}");
+		}
+
 		public void OnCheckPoint()
 		{
 			commandUsed = false;

@@ -1,6 +1,6 @@
 using ChainedPuzzles;
 using LevelGeneration;
-using UpdatedExtraSettings.ConfigFiles.Extras;
+using static UpdatedExtraSettings.ConfigFiles.Extras;
 using UpdatedExtraSettings.Managers;
 using UpdatedExtraSettings.Patches;
 using UpdatedExtraSettings.PluginInfo;

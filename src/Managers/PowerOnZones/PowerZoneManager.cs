@@ -6,7 +6,7 @@ using Player;
 using System;
 using System.Collections.Generic;
 using UpdatedExtraSettings.ConfigFiles;
-using UpdatedExtraSettings.ConfigFiles.Extras;
+using static UpdatedExtraSettings.ConfigFiles.Extras;
 using UpdatedExtraSettings.GameScripts.PowerAllZones;
 using UpdatedExtraSettings.PluginInfo;
 using UpdatedExtraSettings.Patches;

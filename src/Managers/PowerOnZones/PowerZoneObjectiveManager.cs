@@ -14,12 +14,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using Globals;
 using UpdatedExtraSettings.ConfigFiles;
-using UpdatedExtraSettings.ConfigFiles.Extras;
-using UpdatedExtraSettings.GameScripts.FogZone;
-using UpdatedExtraSettings.Managers.OutlineWarden;
+using static UpdatedExtraSettings.ConfigFiles.Extras;
 using UpdatedExtraSettings.Patches.ActionClasses;
 using UpdatedExtraSettings.PluginInfo;
-using UpdatedExtraSettings.Utils;
 using BepInEx.Unity.IL2CPP.Utils;
 
 namespace UpdatedExtraSettings.Managers.PowerOnZones

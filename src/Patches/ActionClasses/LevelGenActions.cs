@@ -1,5 +1,5 @@
 using UpdatedExtraSettings.ConfigFiles;
-using UpdatedExtraSettings.ConfigFiles.Extras;
+using static UpdatedExtraSettings.ConfigFiles.Extras;
 using AIGraph;
 using ChainedPuzzles;
 using GameData;
@@ -15,7 +15,6 @@ using UpdatedExtraSettings.PluginInfo;
 using Localization;
 using ES;
 using UpdatedExtraSettings.GameScripts.Misc;
-using UpdatedExtraSettings.Patches.LevelTools;
 using ES.ESCustomBuilder;
 using UpdatedExtraSettings.Managers.PowerOnZones;
 using UpdatedExtraSettings.Patches.HSUActivatorPatches;
@@ -45,6 +44,8 @@ namespace UpdatedExtraSettings.Patches.ActionClasses
         /// Clears the kill counters and scan creation indices before a new level build, so values
         /// from the last run are not carried over.
         /// </summary>
+        private static void OnActivatorSetupFromGeomorph(LG_HSUActivator_Core core) => core.gameObject.AddComponent<HSUActivatorScript>().Setup(core);
+
         private static void ResetValues()
         {
             EnemyActions.EnemyDeathCount = 0;

@@ -5,7 +5,7 @@ using LevelGeneration;
 using Player;
 using System.Linq;
 using TMPro;
-using static UpdatedExtraSettings.PluginInfo;
+using UpdatedExtraSettings.PluginInfo;
 using static UpdatedExtraSettings.PluginInfo.PluginSetup;
 using UnityEngine;
 using Vector3 = UnityEngine.Vector3;
@@ -14,7 +14,6 @@ using System;
 using FluffyUnderware.DevTools.Extensions;
 using Il2CppInterop.Runtime.InteropTypes;
 using UpdatedExtraSettings.GameScripts;
-using static UpdatedExtraSettings.ConfigFiles.HSUActivatorConfigSecond;
 
 namespace UpdatedExtraSettings.Patches.HSUActivatorPatches
 {

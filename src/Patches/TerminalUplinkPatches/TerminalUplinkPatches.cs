@@ -6,7 +6,7 @@ using UnityEngine;
 using static UpdatedExtraSettings.PluginInfo.PluginSetup;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using ChainedPuzzles;
-using static UpdatedExtraSettings.PluginInfo;
+using UpdatedExtraSettings.PluginInfo;
 using UpdatedExtraSettings.ConfigFiles;
 using Random = UnityEngine.Random;
 using Enemies;

@@ -1,0 +1,2 @@
+global using HarmonyLib;
+global using UnityEngine;
