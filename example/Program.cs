@@ -31,7 +31,7 @@ static IEnumerable<string> ReadStdin()
     for (string line; (line = Console.ReadLine()) != null;) yield return line;
 }
 
-static class Host
+public static class Host
 {
     static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 

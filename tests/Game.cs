@@ -1,4 +1,5 @@
 using System.Text;
+using Newtonsoft.Json.Linq;
 using UpdatedExtraSettings.PluginInfo;
 using Xunit;
 
@@ -6,7 +7,8 @@ using Xunit;
 
 /// <summary>
 /// One plug-in load and one game boot for the whole test run (Harmony patches once per process), on a
-/// custom folder of its own. Tests write the configs and data they need, then re-initialise.
+/// custom folder of its own that holds the game data of tests/data. Tests write the configs they need,
+/// then drive the game with the example's commands.
 /// </summary>
 public static class Game
 {
@@ -17,6 +19,12 @@ public static class Game
     static Game()
     {
         Directory.CreateDirectory(Folder);
+        // Each tests/data/<part>/GameData_<Block>_bin.json adds its blocks to the folder's file of that name.
+        foreach (var group in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data"), "GameData_*.json", SearchOption.AllDirectories).GroupBy(Path.GetFileName))
+        {
+            var blocks = new JArray(group.SelectMany(f => (JArray)JObject.Parse(File.ReadAllText(f))["Blocks"]));
+            File.WriteAllText(Path.Combine(Folder, group.Key), new JObject { ["Blocks"] = blocks }.ToString());
+        }
         MTFO.Managers.ConfigManager.CustomPath = Folder;
         LoadOutput = Capture(() =>
         {
@@ -27,6 +35,31 @@ public static class Game
 
     /// <summary>Makes sure the game is up.</summary>
     public static void Start() => _ = LoadOutput;
+
+    /// <summary>Writes one config file (JSON) and re-initialises the game data, so the plug-in reads it.</summary>
+    public static string Config(string fileName, string json)
+    {
+        Start();
+        File.WriteAllText(Path.Combine(Settings, fileName), json);
+        return Run("reinit");
+    }
+
+    /// <summary>Runs example commands, a frame after each, and returns what the console showed.</summary>
+    public static string Run(params string[] lines)
+    {
+        Start();
+        return Capture(() =>
+        {
+            foreach (var line in lines)
+            {
+                Host.Run(line);
+                UnityEngine.EngineLoop.Step(0f);
+            }
+        });
+    }
+
+    /// <summary>Leaves any level, then builds the layout and enters it.</summary>
+    public static string Level(uint layoutId) => Run(LevelGeneration.Builder.CurrentFloor == null ? "reinit" : "cleanup", $"build {layoutId}", "enter");
 
     /// <summary>What the console showed while the action ran.</summary>
     public static string Capture(Action action)

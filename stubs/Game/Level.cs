@@ -27,7 +27,7 @@ public struct GlobalZoneIndex : IEquatable<GlobalZoneIndex>
 /// <summary>A thing a player can interact with; on or off.</summary>
 public class Interact_Base : MonoBehaviour
 {
-    public bool IsActive { get; private set; } = true;
+    public bool IsActive { get; internal set; } = true;
     public virtual void SetActive(bool active)
     {
         if (IsActive != active) Screen.Show("Interaction", $"{gameObject.name} {(active ? "usable" : "not usable")}");
@@ -105,6 +105,7 @@ namespace LevelGeneration
         {
             var layout = LevelLayoutDataBlock.GetBlock(layoutId) ?? throw new ArgumentException($"No level layout {layoutId}");
             RundownManager.ActiveExpedition = new ExpeditionInTierData { LevelLayoutData = layoutId };
+            WardenObjectiveManager.CurrentState = new();
             GameStateManager.ChangeState(eGameStateName.Generating);
             Build();
             foreach (var data in layout.Zones) CurrentFloor.AddZone(data);
@@ -122,6 +123,7 @@ namespace LevelGeneration
             foreach (var enemy in zones.SelectMany(z => z.GetComponentsInZone<Enemies.EnemyAgent>())) enemy.Setup();
             foreach (var reactor in zones.SelectMany(z => z.GetComponentsInZone<LG_WardenObjective_Reactor>())) reactor.OnBuildDone();
             BuildDone();
+            Player.PlayerManager.SpawnLocalPlayer(zones.First().m_courseNodes[0]);
             GameStateManager.ChangeState(eGameStateName.ReadyToStartLevel);
         }
     }
@@ -378,7 +380,7 @@ namespace LevelGeneration
             door.m_locks.m_door = door;
             door.m_locks.m_intOpenDoor = Interaction(door.m_locks, "Interact_OpenDoor");
             door.m_locks.m_intHack = (Interact_Hack)Interaction<Interact_Hack>(door.m_locks, "Interact_Hack");
-            door.m_locks.m_intHack.SetActive(false);
+            door.m_locks.m_intHack.IsActive = false;
             door.m_locks.m_intUseKeyItem = Interaction(door.m_locks, "Interact_UseKeyItem");
             door.m_locks.m_intCustomMessage = Interaction(door.m_locks, "Interact_CustomMessage");
             door.BuildPrefab();

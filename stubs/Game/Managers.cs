@@ -23,17 +23,29 @@ public static class GameStateManager
     }
 }
 
+/// <summary>Checkpoints keep the terminals' used commands; a reload brings them back.</summary>
 public static class CheckpointManager
 {
     public static int CheckpointUsage;
+    static readonly Dictionary<LG_ComputerTerminal, List<TERM_Command>> usedCommands = new();
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static void StoreCheckpoint() => Screen.Show("Checkpoint", "checkpoint stored");
+    public static void StoreCheckpoint()
+    {
+        usedCommands.Clear();
+        foreach (var terminal in UnityEngine.Object.FindObjectsOfType<LG_ComputerTerminal>()) usedCommands[terminal] = terminal.m_stateReplicator.m_currentState.UsedCommands.ToList();
+        Screen.Show("Checkpoint", "checkpoint stored");
+    }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void ReloadCheckpoint()
     {
         CheckpointUsage++;
+        foreach (var (terminal, used) in usedCommands.Where(t => t.Key))
+        {
+            terminal.m_stateReplicator.m_currentState.UsedCommands.Clear();
+            terminal.m_stateReplicator.m_currentState.UsedCommands.AddRange(used);
+        }
         Screen.Show("Checkpoint", "checkpoint reloaded");
     }
 }

@@ -185,6 +185,7 @@ namespace Player
         /// <summary>The local player, the host, drops into the level.</summary>
         public static PlayerAgent SpawnLocalPlayer(AIG_CourseNode node)
         {
+            if (Current.m_localPlayerAgentInLevel) UnityEngine.Object.Destroy(Current.m_localPlayerAgentInLevel.gameObject);
             var agent = new GameObject("PlayerAgent_Host").AddComponent<PlayerAgent>();
             agent.gameObject.AddComponent<PlayerCharacterController>();
             agent.Locomotion = new GameObject("Locomotion").AddComponent<PlayerLocomotion>();
