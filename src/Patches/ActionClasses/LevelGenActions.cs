@@ -41,11 +41,15 @@ namespace UpdatedExtraSettings.Patches.ActionClasses
         }
 
         /// <summary>
-        /// Clears the kill counters and scan creation indices before a new level build, so values
-        /// from the last run are not carried over.
+        /// Every activator set up from a custom geomorph gets an HSUActivatorScript, which reactor
+        /// wave events then find by zone.
         /// </summary>
         private static void OnActivatorSetupFromGeomorph(LG_HSUActivator_Core core) => core.gameObject.AddComponent<HSUActivatorScript>().Setup(core);
 
+        /// <summary>
+        /// Clears the kill counters and scan creation indices before a new level build, so values
+        /// from the last run are not carried over.
+        /// </summary>
         private static void ResetValues()
         {
             EnemyActions.EnemyDeathCount = 0;
