@@ -299,14 +299,15 @@ public class SentryGunInstance : Item
 
 public static class ItemReplicationManager
 {
-    /// <summary>Spawns gear in the world; a sentry gun takes its item data block from the gear's "ItemDataBlock".</summary>
+    /// <summary>Spawns gear in the world; a sentry gun takes its item data block from the gear's base item (component 1).</summary>
     public static Item SpawnGear(GearIDRange gear, Item source, ItemMode mode, Vector3 position, Quaternion rotation, AIG_CourseNode node, PlayerAgent owner, float ammo, float ammoMax)
     {
         var sentry = new GameObject(gear.PublicName).AddComponent<SentryGunInstance>();
         sentry.transform.position = position;
         sentry.transform.rotation = rotation;
         sentry.ReplicationWrapper.Replicator = new ItemReplicator { item = sentry };
-        var itemId = (uint?)Newtonsoft.Json.Linq.JObject.Parse(gear.Json)["ItemDataBlock"] ?? 0;
+        var comps = Newtonsoft.Json.Linq.JObject.Parse(gear.Json).SelectToken("Packet.Comps")?.Children<Newtonsoft.Json.Linq.JProperty>().Select(p => p.Value).OfType<Newtonsoft.Json.Linq.JObject>();
+        var itemId = (uint?)comps?.FirstOrDefault(c => (int?)c["c"] == 1)?["v"] ?? 0;
         sentry.ItemDataBlock = ItemDataBlock.GetBlock(itemId) ?? new ItemDataBlock();
         sentry.Ammo = ammo;
         sentry.m_interactPickup = sentry.gameObject.AddComponent<Interact_Base>();
