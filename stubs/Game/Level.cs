@@ -117,7 +117,7 @@ namespace LevelGeneration
             }
             foreach (var core in zones.SelectMany(z => z.GetComponentsInZone<LG_PowerGenerator_Core>())) core.Setup();
             foreach (var core in zones.SelectMany(z => z.GetComponentsInZone<LG_HSUActivator_Core>())) core.SetupFromCustomGeomorph();
-            foreach (var portal in zones.SelectMany(z => z.GetComponentsInZone<LG_DimensionPortal>())) portal.Setup();
+            foreach (var portal in zones.SelectMany(z => z.GetComponentsInZone<LG_DimensionPortal>()).ToList()) portal.Setup();
             foreach (var puzzle in pendingPuzzles) puzzle.SetupCores();
             pendingPuzzles.Clear();
             foreach (var enemy in zones.SelectMany(z => z.GetComponentsInZone<Enemies.EnemyAgent>())) enemy.Setup();
@@ -469,7 +469,8 @@ namespace LevelGeneration
     public class Interact_Hack : Interact_Base
     {
         public iHackable Hackable;
-        public string InteractionMessage;
+        string interactionMessage;
+        public string InteractionMessage { get => interactionMessage; set { interactionMessage = value; Screen.Show("Interaction", $"{gameObject.name}: {value}"); } }
     }
 
     public class LG_SecurityDoor_Locks : MonoBehaviour
