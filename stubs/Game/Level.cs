@@ -440,14 +440,10 @@ namespace LevelGeneration
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetupChainedPuzzleLock(uint puzzleDataId)
         {
-            ChainedPuzzleInstance puzzle = null;
-            if (puzzleDataId != 0)
-            {
-                var position = Vector3.zero;
-                GetChainedPuzzleStartPosition(ref position);
-                puzzle = ChainedPuzzleManager.CreatePuzzleInstance(puzzleDataId, m_gate.GetComponentInParent<LG_Area>(), position, transform);
-            }
-            m_locks.SetupForChainedPuzzle(puzzle);
+            if (puzzleDataId == 0) return;
+            var position = Vector3.zero;
+            GetChainedPuzzleStartPosition(ref position);
+            m_locks.SetupForChainedPuzzle(ChainedPuzzleManager.CreatePuzzleInstance(puzzleDataId, m_gate.GetComponentInParent<LG_Area>(), position, transform));
         }
 
         public class LG_CheckpointScannerJob
@@ -487,11 +483,6 @@ namespace LevelGeneration
         public void SetupForChainedPuzzle(ChainedPuzzleInstance puzzleToOpen)
         {
             ChainedPuzzleToSolve = puzzleToOpen;
-            if (puzzleToOpen == null)
-            {
-                m_door.m_sync.state.status = eDoorStatus.Closed;
-                return;
-            }
             m_hasAlarm = puzzleToOpen.Data.TriggerAlarmOnActivate;
             m_door.m_sync.state.status = m_hasAlarm ? eDoorStatus.Closed_LockedWithChainedPuzzle_Alarm : eDoorStatus.Closed_LockedWithChainedPuzzle;
             puzzleToOpen.OnPuzzleSolved += (System.Action)(() => m_door.m_sync.AttemptDoorInteraction(eDoorInteractionType.Open));
