@@ -12,6 +12,7 @@ namespace UpdatedExtraSettings.Patches
     [HarmonyPatch(typeof(ChainedPuzzles.CP_Bioscan_Core), nameof(ChainedPuzzles.CP_Bioscan_Core.OnSyncStateChange))]
     internal class ChainedPuzzleCore_OnStateChange
     {
+        static bool pushing;
         /// <summary>
         /// When the current level has a Misc entry, scanning state changes are synced across the
         /// scans of one cluster manager.
@@ -31,11 +32,15 @@ namespace UpdatedExtraSettings.Patches
             // the instance itself avoids recursing back into this same core.
             if (PlayerManager.PlayerAgentsInLevel.Count == 1)
             {
+                // A pushed state is not pushed on again, or two sibling cores would push to each other forever.
+                if (pushing) return true;
+                pushing = true;
                 foreach (var core in scanManager.BioscanCores)
                 {
                     if (core != __instance)
                         core.OnSyncStateChange(status, progress, playersInScan, playersMax, reqItemStatus, isDropinState);
                 }
+                pushing = false;
                 return true;
             }
             // With several players, the state change is suppressed until every scan in the group

@@ -58,6 +58,7 @@ public class ES_Dead : ES.ES_Base
         node?.m_enemiesInNode.Remove(m_enemyAgent);
         Screen.Show("Enemy", $"{m_enemyAgent.name} died in {node?.m_zone?.AliasName}");
         m_enemyAgent.OnDeadCallback?.Invoke();
+        UnityEngine.Object.Destroy(m_enemyAgent.gameObject);
     }
 }
 
