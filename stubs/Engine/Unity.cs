@@ -22,7 +22,13 @@ namespace UnityEngine
         {
             if (o is null) return;
             o.destroyed = true;
-            if (o is GameObject go) { go.SetActive(false); GameObject.All.Remove(go); }
+            if (o is GameObject go)
+            {
+                go.SetActive(false);
+                GameObject.All.Remove(go);
+                foreach (var part in go.components) part.destroyed = true;
+                foreach (var child in go.transform.children.ToList()) Destroy(child.gameObject);
+            }
             if (o is Component c) c.gameObject.components.Remove(c);
         }
 
