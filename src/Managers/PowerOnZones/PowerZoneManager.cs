@@ -123,7 +123,8 @@ namespace UpdatedExtraSettings.Managers.PowerOnZones
                     ExtraManager.SyncGenerateRandomNumber(0, ExtraManager.GetMaxTerminalsInZone(terminal.TerminalPlacement));
                     int placement = terminal.TerminalPlacement.Random ? ExtraManager.SyncedNumber : terminal.TerminalPlacement.GenTermIndex;
                     LG_ComputerTerminal target = ExtraManager.GetTerminalFromIndex(terminal.TerminalPlacement, placement);
-                    target.gameObject.AddComponent<PowerZoneTerminalScript>().Setup(terminal, target, this);
+                    terminalScripts.Add(target.gameObject.AddComponent<PowerZoneTerminalScript>());
+                    terminalScripts[^1].Setup(terminal, target, this);
                 }
             }
 
@@ -138,7 +139,8 @@ namespace UpdatedExtraSettings.Managers.PowerOnZones
                     ExtraManager.SyncGenerateRandomNumber(0, Generator_Core_Setup_PF.GenInfo[(generator.GeneratorPlacement.DimensionIndex, generator.GeneratorPlacement.Layer, generator.GeneratorPlacement.ZoneIndex)].GenCores.Count);
                     int placement = generator.GeneratorPlacement.Random ? ExtraManager.SyncedNumber : generator.GeneratorPlacement.GenTermIndex;
                     LG_PowerGenerator_Core target = Generator_Core_Setup_PF.GetCoreByIndex(generator.GeneratorPlacement.DimensionIndex, generator.GeneratorPlacement.Layer, generator.GeneratorPlacement.ZoneIndex, placement);
-                    target.gameObject.AddComponent<PowerZoneGeneratorScript>().Setup(target, generator, this);
+                    generatorScripts.Add(target.gameObject.AddComponent<PowerZoneGeneratorScript>());
+                    generatorScripts[^1].Setup(target, generator, this);
                 }
             }
         }
