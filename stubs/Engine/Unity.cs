@@ -23,6 +23,7 @@ namespace UnityEngine
             if (o is null) return;
             o.destroyed = true;
             if (o is GameObject go) { go.SetActive(false); GameObject.All.Remove(go); }
+            if (o is GameObject owner) foreach (var part in owner.components) part.destroyed = true;
             if (o is Component c) c.gameObject.components.Remove(c);
         }
 

@@ -10,7 +10,18 @@ namespace TMPro
 {
     public class TextMeshPro : Behaviour
     {
-        public string text;
+        string shown;
+        /// <summary>Set on a text the player sees on the HUD: each change of it prints a line.</summary>
+        internal string ShownAs;
+        public string text
+        {
+            get => shown;
+            set
+            {
+                if (ShownAs != null && value != shown) Screen.Show(ShownAs, value);
+                shown = value;
+            }
+        }
     }
 }
 
@@ -170,6 +181,12 @@ public class PlayerGuiLayer
     public PUI_ObjectiveTimer m_objectiveTimer = new();
     public PUI_Subtitles m_subtitles = new();
     public PUI_Inventory Inventory = new();
+
+    public PlayerGuiLayer()
+    {
+        m_wardenObjective.m_progressionObjectives[0].m_header.ShownAs = "Objective";
+        m_wardenObjective.m_progressionObjectives[0].m_text.ShownAs = "Sub-objective";
+    }
 }
 
 public class MainMenuGuiLayer

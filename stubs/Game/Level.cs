@@ -302,6 +302,18 @@ namespace LevelGeneration
     {
         public eLG_DoorType DoorType => eLG_DoorType.Weak;
         public LG_DoorButton[] m_buttons;
+        readonly bool[] buttonsLit = { true, true };
+
+        /// <summary>A button is lit while it and its panel are on; a change prints a line.</summary>
+        void Update()
+        {
+            for (int i = 0; i < m_buttons.Length; i++)
+            {
+                bool lit = m_buttons[i].enabled && m_buttons[i].m_anim.gameObject.activeSelf;
+                if (lit != buttonsLit[i]) Screen.Show("Door", $"{name} button {i} {(lit ? "lit" : "dark")}");
+                buttonsLit[i] = lit;
+            }
+        }
 
         internal static LG_WeakDoor Spawn(LG_Gate gate)
         {

@@ -7,7 +7,7 @@ using UnityEngine;
 
 public static class SerialGenerator
 {
-    static readonly System.Random random = new();
+    static readonly System.Random random = new(1);
     static readonly string[] words = { "ALPHA", "BRAVO", "DELTA", "ECHO", "FOXTROT", "KILO", "LIMA", "OSCAR", "SIERRA", "TANGO", "VICTOR", "ZULU" };
     public static string GetIpAddress() => $"{random.Next(10, 255)}.{random.Next(0, 255)}.{random.Next(0, 255)}.{random.Next(1, 255)}";
     public static string GetCodeWord() => words[random.Next(words.Length)] + random.Next(10, 99);
@@ -205,6 +205,11 @@ namespace LevelGeneration
         /// <summary>A player types a line into the terminal.</summary>
         public void EvaluateInput(string inputLine)
         {
+            if (!m_terminal.GetComponent<Interact_ComputerTerminal>().IsActive)
+            {
+                Screen.Show(m_terminal.PublicName, "has no power and cannot be used");
+                return;
+            }
             m_terminal.AddLine($"> {inputLine}");
             var words = inputLine.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             string param1 = words.Length > 1 ? words[1] : "", param2 = words.Length > 2 ? words[2] : "";
