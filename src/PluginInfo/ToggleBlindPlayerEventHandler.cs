@@ -17,8 +17,12 @@ namespace UpdatedExtraSettings.PluginInfo
             PluginSetup.LogSource.LogDebug($"{nameof(ToggleBlindPlayerEventHandler)} has been created");
         }
 
+        private UnityEngine.UI.RawImage overlay;
         public void Trigger(ExtendedWardenData data)
         {
+            if (!overlay) overlay = new GameObject("BlindPlayer").AddComponent<UnityEngine.UI.RawImage>();
+            overlay.texture = texture;
+            overlay.enabled = data.Enabled;
         }
     }
 }

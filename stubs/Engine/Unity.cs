@@ -33,9 +33,16 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object => original switch
         {
             GameObject go => (T)(Object)go.Clone(parent),
-            Component c => (T)(Object)c.gameObject.Clone(parent).components[c.gameObject.components.IndexOf(c)],
+            Component c => (T)(Object)Awake(c.gameObject.Clone(parent).components[c.gameObject.components.IndexOf(c)]),
             _ => throw new NotSupportedException()
         };
+
+        /// <summary>An instantiated component wakes (its Awake runs), as in the engine.</summary>
+        static Component Awake(Component c)
+        {
+            c.GetType().GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes)?.Invoke(c, null);
+            return c;
+        }
     }
 
     public class GameObject : Object

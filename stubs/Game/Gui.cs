@@ -14,6 +14,24 @@ namespace TMPro
     }
 }
 
+namespace UnityEngine.UI
+{
+    /// <summary>An image drawn over the whole screen (a screen-space overlay): while enabled, its texture covers the view.</summary>
+    public class RawImage : Behaviour
+    {
+        public Texture2D texture;
+        public new bool enabled
+        {
+            get => base.enabled;
+            set
+            {
+                base.enabled = value;
+                Screen.Show("View", value && texture ? $"the view is covered by a {texture.GetPixel(0, 0)} image" : "the view is uncovered");
+            }
+        }
+    }
+}
+
 namespace Localization
 {
     public class LocalizedText

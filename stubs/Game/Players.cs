@@ -138,7 +138,18 @@ namespace Player
         public static void UpdatePocketItemGUI() => Screen.Show("Inventory", "pocket items: " + string.Join(", ", LocalBackpack.PocketItems.Select(p => $"{p.Key} x{p.Value}")));
     }
 
-    public class PlayerLocomotion : MonoBehaviour { }
+    /// <summary>The player's movement: it runs only while its object is active; the player feels it stop and resume.</summary>
+    public class PlayerLocomotion : MonoBehaviour
+    {
+        static bool stopped;
+        static PlayerLocomotion() => EngineLoop.OnFrame += () =>
+        {
+            var agent = PlayerManager.GetLocalPlayerAgent();
+            if (!agent || stopped == !agent.Locomotion.gameObject.activeInHierarchy) return;
+            stopped = !stopped;
+            Screen.Show("Player", $"{agent.Owner.NickName} {(stopped ? "cannot move" : "can move again")}");
+        };
+    }
     public class PlayerCharacterController : MonoBehaviour { }
 
     public class Dam_PlayerDamage

@@ -35,7 +35,7 @@ namespace UpdatedExtraSettings.PluginInfo.Handlers
             // in each node.
             if (duration == 0)
             {
-                for (int i = 0; i < enemiesToKill.Count; i++)
+                for (int i = enemiesToKill.Count - 1; i >= 0; i--)
                 {
                     if (despawn)
                         enemiesToKill[i].OnDeSpawn();
@@ -52,7 +52,7 @@ namespace UpdatedExtraSettings.PluginInfo.Handlers
         System.Collections.IEnumerator KillEnemiesDelayed(Il2CppSystem.Collections.Generic.List<EnemyAgent> enemiesToKill, bool despawn, float duration)
         {
             // The node's live list is read on each step, so its count can change during the waits.
-            for (int i = 0; i < enemiesToKill.Count; i++)
+            for (int i = enemiesToKill.Count - 1; i >= 0; i--)
             {
                 if (despawn)
                     enemiesToKill[i].OnDeSpawn();
