@@ -4,7 +4,7 @@ using UnityEngine;
 namespace UpdatedExtraSettings.PluginInfo
 {
     /// <summary>
-    /// Builds a single black pixel texture when created; Trigger does nothing.
+    /// Builds a single black pixel texture when created; Trigger covers the view with it while Enabled.
     /// </summary>
     public class ToggleBlindPlayerEventHandler : ICustomEventHandler
     {
@@ -20,7 +20,7 @@ namespace UpdatedExtraSettings.PluginInfo
         private UnityEngine.UI.RawImage overlay;
         public void Trigger(ExtendedWardenData data)
         {
-            if (!overlay) overlay = new GameObject("BlindPlayer").AddComponent<UnityEngine.UI.RawImage>();
+            if (!overlay) overlay = new GameObject("BlindPlayer").AddComponent<Canvas>().gameObject.AddComponent<UnityEngine.UI.RawImage>();
             overlay.texture = texture;
             overlay.enabled = data.Enabled;
         }

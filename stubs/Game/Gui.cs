@@ -14,9 +14,15 @@ namespace TMPro
     }
 }
 
+namespace UnityEngine
+{
+    /// <summary>A screen-space canvas: what it holds is drawn over the whole view.</summary>
+    public class Canvas : Behaviour { }
+}
+
 namespace UnityEngine.UI
 {
-    /// <summary>An image drawn over the whole screen (a screen-space overlay): while enabled, its texture covers the view.</summary>
+    /// <summary>An image; on a canvas, while enabled, its texture covers the view.</summary>
     public class RawImage : Behaviour
     {
         public Texture2D texture;
@@ -26,7 +32,7 @@ namespace UnityEngine.UI
             set
             {
                 base.enabled = value;
-                Screen.Show("View", value && texture ? $"the view is covered by a {texture.GetPixel(0, 0)} image" : "the view is uncovered");
+                if (GetComponentInParent<Canvas>()) Screen.Show("View", value && texture ? $"the view is covered by a {texture.GetPixel(0, 0)} image" : "the view is uncovered");
             }
         }
     }
