@@ -4,7 +4,7 @@ using UnityEngine;
 namespace UpdatedExtraSettings.PluginInfo
 {
     /// <summary>
-    /// Builds a single black pixel texture when created; Trigger does nothing.
+    /// Builds a single black pixel texture when created; Trigger covers the view with it while Enabled.
     /// </summary>
     public class ToggleBlindPlayerEventHandler : ICustomEventHandler
     {
@@ -17,8 +17,12 @@ namespace UpdatedExtraSettings.PluginInfo
             PluginSetup.LogSource.LogDebug($"{nameof(ToggleBlindPlayerEventHandler)} has been created");
         }
 
+        private UnityEngine.UI.RawImage overlay;
         public void Trigger(ExtendedWardenData data)
         {
+            if (!overlay) overlay = new GameObject("BlindPlayer").AddComponent<Canvas>().gameObject.AddComponent<UnityEngine.UI.RawImage>();
+            overlay.texture = texture;
+            overlay.enabled = data.Enabled;
         }
     }
 }

@@ -25,6 +25,30 @@ namespace TMPro
     }
 }
 
+namespace UnityEngine
+{
+    /// <summary>A screen-space canvas: what it holds is drawn over the whole view.</summary>
+    public class Canvas : Behaviour { }
+}
+
+namespace UnityEngine.UI
+{
+    /// <summary>An image; on a canvas, while enabled, its texture covers the view.</summary>
+    public class RawImage : Behaviour
+    {
+        public Texture2D texture;
+        public new bool enabled
+        {
+            get => base.enabled;
+            set
+            {
+                base.enabled = value;
+                if (GetComponentInParent<Canvas>()) Screen.Show("View", value && texture ? $"the view is covered by a {texture.GetPixel(0, 0)} image" : "the view is uncovered");
+            }
+        }
+    }
+}
+
 namespace Localization
 {
     public class LocalizedText
