@@ -23,6 +23,7 @@ public class ResetManager
     {
         Generator_Core_Setup_PF.GenInfo.Clear();
         HSUActivatorScripts.Clear();
+        CheckpointEvents.Clear();
         LogSource.LogDebug("Clearing dictionaries for ResetManager");
     }
 

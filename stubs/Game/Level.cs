@@ -121,7 +121,7 @@ namespace LevelGeneration
             foreach (var puzzle in pendingPuzzles) puzzle.SetupCores();
             pendingPuzzles.Clear();
             foreach (var enemy in zones.SelectMany(z => z.GetComponentsInZone<Enemies.EnemyAgent>())) enemy.Setup();
-            foreach (var reactor in zones.SelectMany(z => z.GetComponentsInZone<LG_WardenObjective_Reactor>())) reactor.OnBuildDone();
+            foreach (var reactor in zones.SelectMany(z => z.GetComponentsInZone<LG_WardenObjective_Reactor>()).ToList()) reactor.OnBuildDone();
             BuildDone();
             Player.PlayerManager.SpawnLocalPlayer(zones.First().m_courseNodes[0]);
             GameStateManager.ChangeState(eGameStateName.ReadyToStartLevel);

@@ -39,6 +39,7 @@ namespace UpdatedExtraSettings.GameScripts.ReactorEvents
 			WaveNumberActive = waveNumber;
 			Index = index;
 			eventsOnComplete = settings.EventsOnComplete;
+			TerminalType = settings.TerminalSetup;
 
 			TerminalCommandInfo data = settings.CommandInfo;
 			CommandSlot = data.TerminalCommandSlot;

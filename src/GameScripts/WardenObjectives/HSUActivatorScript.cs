@@ -52,6 +52,7 @@ public class HSUActivatorScript : MonoBehaviour
         if (EventScript)
         {
             EventScript.OnEventComplete(Index, eventsOnComplete);
+            if (chainedPuzzleOnActivate) chainedPuzzleOnActivate.AttemptInteract(eChainedPuzzleInteraction.Activate);
 
             // Sets the activator back to Idle and syncs it, so another item can be inserted and
             // counted again in the same wave.
@@ -100,6 +101,8 @@ public class HSUActivatorScript : MonoBehaviour
         WaveNumberActive = waveNumber;
         Index = index;
         eventsOnComplete = events;
+        HSUInfo = script.configData.ActivatorInfo.First(info => ExtraManager.DoesObjectiveMatch((Core.SpawnNode.m_dimension.DimensionIndex, Core.SpawnNode.LayerType, Core.SpawnNode.m_zone.LocalIndex), (info.ActivatorPlacement.DimensionIndex, info.ActivatorPlacement.Layer, info.ActivatorPlacement.ZoneIndex)));
+        ConfigureChainedPuzzles(HSUInfo);
         
         PluginSetup.LogSource.LogDebug($"Setting up {Core.PublicName} with {reactor.PublicName} for Wave {waveNumber}");
     }

@@ -42,5 +42,10 @@ namespace UpdatedExtraSettings.Patches.HSUActivatorPatches
         {
             return true;
         }
+
+        public static void Postfix(LG_HSUActivator_Core __instance, ref pHSUActivatorState newState, bool isRecall)
+        {
+            if (newState.status == eHSUActivatorStatus.ExtractionDone && !isRecall) __instance.GetComponent<HSUActivatorScript>().OnInsertComplete();
+        }
     }
 }
