@@ -69,6 +69,8 @@ namespace UpdatedExtraSettings.PluginInfo
             JsonInjector.SetConverter(new EventTypeConverter());
             JsonInjector.AddHandler(new EventDataHandler());
             JsonInjector.AddHandler(new ItemDataHandler());
+            // Creates the event handlers now, so they hook level cleanup and asset loading before the first level.
+            _ = WardenEventExtensions.EventTypes;
             // Runs after the converters are added, because these loads serialize and deserialize
             // with the shared options.
             LoadConfigFiles();
