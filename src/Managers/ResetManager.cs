@@ -23,7 +23,6 @@ public class ResetManager
     {
         Generator_Core_Setup_PF.GenInfo.Clear();
         HSUActivatorScripts.Clear();
-        CheckpointEvents.Clear();
         LogSource.LogDebug("Clearing dictionaries for ResetManager");
     }
 
