@@ -662,8 +662,12 @@ namespace LevelGeneration
             Screen.Show("Reactor", $"{PublicName} {status}, wave {m_currentWaveCount}/{m_waveCountMax}");
         }
 
+        eReactorInteraction? lastInteraction;
+
         public void AttemptInteract(eReactorInteraction interaction)
         {
+            var previous = lastInteraction;
+            lastInteraction = interaction;
             switch (interaction)
             {
                 case eReactorInteraction.Initiate_startup:
@@ -678,7 +682,7 @@ namespace LevelGeneration
                     Screen.Show("Reactor", $"verification code: {CurrentVerifyCode}");
                     break;
                 default:
-                    Screen.Show("Reactor", $"{PublicName} {interaction}");
+                    if (interaction != previous) Screen.Show("Reactor", $"{PublicName} {interaction}");
                     break;
             }
         }

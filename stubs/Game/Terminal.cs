@@ -258,15 +258,17 @@ namespace LevelGeneration
             }
         }
 
+        bool CanConnect(string uplinkIp)
+        {
+            if (m_terminal.UplinkPuzzle?.TerminalUplinkIP == uplinkIp) return true;
+            AddOutput(TerminalLineType.Fail, $"Could not connect to {uplinkIp}");
+            return false;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool TerminalUplinkConnect(string param1, string param2)
         {
-            var puzzle = m_terminal.UplinkPuzzle;
-            if (puzzle == null || puzzle.TerminalUplinkIP != param1)
-            {
-                AddOutput(TerminalLineType.Fail, $"Could not connect to {param1}");
-                return false;
-            }
+            if (!CanConnect(param1)) return false;
             StartTerminalUplinkSequence(param1, false);
             return true;
         }
@@ -274,12 +276,7 @@ namespace LevelGeneration
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool TerminalCorruptedUplinkConnect(string param1, string param2)
         {
-            var puzzle = m_terminal.UplinkPuzzle;
-            if (puzzle == null || puzzle.TerminalUplinkIP != param1)
-            {
-                AddOutput(TerminalLineType.Fail, $"Could not connect to {param1}");
-                return false;
-            }
+            if (!CanConnect(param1)) return false;
             AddOutput(TerminalLineType.Warning, $"Connection corrupted: confirm on {m_terminal.CorruptedUplinkReceiver?.PublicName}");
             m_terminal.CorruptedUplinkReceiver?.m_command.AddCommand(TERM_Command.UplinkConfirm, "UPLINK_CONFIRM", new() { UntranslatedText = "Confirm the uplink" });
             return true;
