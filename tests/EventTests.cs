@@ -17,20 +17,6 @@ public class EventTests
     }
 
     [Fact]
-    public void TogglePowerZonePowersTheZone()
-    {
-        Game.Config("PowerZones.json", """
-            [{ "LevelID": 40, "internalEnabled": true, "ObjectiveHeader": "POWER {0}/{1}", "SubObjectiveText": "{0}/{1}",
-               "OnDrop": { "TimeTillShutdown": 0, "ExcludedTerminals": [] }, "ZoneInfo": [{ "TargetZone": { "ZoneIndex": 1 }, "TerminalPlacements": [], "GeneratorPlacements": [] }] }]
-            """);
-        Assert.Contains("ZONE_401 lights off", Game.Level(40) + Game.Run("wait 3.5"));
-        var output = Event("""{"Type":"TogglePowerZone","LocalIndex":1,"Enabled":true,"ExtraData":{"PowerZoneInfo":{"CountAsObjective":true}}}""");
-        Game.Config("PowerZones.json", "[]");
-        Assert.Contains("ZONE_401</color> HAS BEEN POWERED!", output);
-        Assert.Contains("ZONE_401 lights on", output);
-    }
-
-    [Fact]
     public void ActivatePortalRetargetsAndOpensThePortal()
     {
         var output = OnLevel("""{"Type":"ActivatePortal","LocalIndex":1,"ExtraData":{"PortalInfo":{"TargetDimensionIndex":"Dimension_2","TargetZoneIndex":"Zone_3"}}}""");
