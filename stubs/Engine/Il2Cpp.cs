@@ -66,10 +66,6 @@ namespace Il2CppInterop.Runtime.Injection
             if (!InjectedValues.TryGetValue(typeof(T), out var known)) InjectedValues[typeof(T)] = known = new();
             foreach (var pair in values) known[pair.Key] = pair.Value;
         }
-
-        /// <summary>The injected name of a value, as the game's ToString would show it.</summary>
-        public static string NameOf(Type enumType, int value) =>
-            InjectedValues.TryGetValue(enumType, out var known) ? known.FirstOrDefault(p => Convert.ToInt32(p.Value) == value).Key : null;
     }
 }
 
@@ -141,6 +137,4 @@ namespace Il2CppSystem.Collections.Generic
         public List() { }
         public List(IEnumerable<T> items) : base(items) { }
     }
-
-    public class Dictionary<TKey, TValue> : System.Collections.Generic.Dictionary<TKey, TValue> { }
 }

@@ -237,12 +237,10 @@ public static class FocusStateManager
     public static bool MapToggleAllowed = true;
     public static bool MenuToggleAllowed = true;
     public static eFocusState CurrentState = eFocusState.FPS;
-    public static eCM_MenuPage CurrentPage;
 
     public static void EnterMenu(eCM_MenuPage page, bool force)
     {
         CurrentState = eFocusState.MainMenu;
-        CurrentPage = page;
         Screen.Show("Menu", $"menu page {page} entered");
         if (page == eCM_MenuPage.CMP_ExpeditionSuccess) GuiManager.MainMenuLayer.m_pages.OfType<CM_PageExpeditionSuccess>().First().Open();
     }

@@ -12,7 +12,6 @@ public static class SerialGenerator
     public static string GetIpAddress() => $"{random.Next(10, 255)}.{random.Next(0, 255)}.{random.Next(0, 255)}.{random.Next(1, 255)}";
     public static string GetCodeWord() => words[random.Next(words.Length)] + random.Next(10, 99);
     public static string GetCodeWordPrefix() => ((char)('A' + random.Next(26))).ToString() + random.Next(10, 99);
-    public static int GetUniqueSerialNo() => random.Next(100, 999);
 }
 
 namespace LevelGeneration
@@ -34,7 +33,7 @@ namespace LevelGeneration
 
     public enum TERM_CommandRule { Normal, OnlyOnce, NoCommand, Disabled }
 
-    public enum TerminalLineType { Normal, Warning, Fail, ProgressWait, SpinningWaitDone, SpinningWaitNoDone }
+    public enum TerminalLineType { Normal, Warning, Fail, ProgressWait, SpinningWaitDone }
 
     public struct pComputerTerminalState
     {
