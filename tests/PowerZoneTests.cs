@@ -198,10 +198,11 @@ public class PowerZoneTests
     {
         Drop(60);
 
-        var output = Game.Run("checkpoint store", "power 0 0 3 0", "checkpoint reload");
+        var powered = Game.Run("checkpoint store", "checkpoint reload", "power 0 0 3 0");
+        var output = Game.Run("checkpoint reload");
 
+        Assert.Contains("[Warden intel] <color=orange>ZONE_603</color> HAS BEEN POWERED!", powered);
         Assert.Equal(0, PowerZoneObjectiveManager.Current.AmountCompleted);
-        Assert.Contains("[Generator] GENERATOR_603 does not accept a power cell", output);
         Assert.True(output.LastIndexOf("RESTORE POWER (0/4)") > output.IndexOf("checkpoint reloaded"), output);
     }
 }

@@ -29,14 +29,13 @@ namespace UpdatedExtraSettings.GameScripts.PowerAllZones
 
         public void OnCheckpointReload()
         {
-            // Applies the value saved at the last checkpoint, which is true only if the generator
-            // was powered then.
+            // Applies the value saved at the last checkpoint: a generator that still needed power takes a cell.
             _core.SetCanTakePowerCell(needsPowered);
         }
 
         public void OnCheckpointStored()
         {
-            needsPowered = _core.m_stateReplicator.m_currentState.status == ePowerGeneratorStatus.Powered;
+            needsPowered = _core.m_stateReplicator.m_currentState.status != ePowerGeneratorStatus.Powered;
         }
 
         public void OnPowered()
