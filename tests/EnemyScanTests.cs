@@ -84,14 +84,14 @@ public class EnemyScanTests
             [{ "LevelID": 81, "internalEnabled": true, "GroupSpawns": {
                "GroupSpawns": [
                  { "TargetZone": { "ZoneIndex": 1, "AreaIndex": 1 }, "SingleEnemy": true, "EnemyGroupDataBlockID": 83, "EnemyMode": 1, "spawnPosition": { "x": 1, "y": 0, "z": 12 } },
-                 { "TargetZone": { "ZoneIndex": 1 }, "EnemyGroupDataBlockID": 84, "RandomSpawn": true, "PossibleAreas": [0, 1, 2], "EnemyGroupType": 1 }],
+                 { "TargetZone": { "ZoneIndex": 1 }, "EnemyGroupDataBlockID": 84, "RandomSpawn": true, "PossibleAreas": [2], "EnemyGroupType": 1 }],
                "EnemyWaveSpawnPoints": [{ "TargetZone": { "ZoneIndex": 1, "AreaIndex": 2 }, "spawnPosition": { "x": 5, "y": 0, "z": 20 } }] } }]
             """);
 
         var output = Game.Level(81);
 
         Assert.Matches(@"Enemy_83_\d+ spawned in ZONE_811 at \(1.00, 0.00, 12.00\) \(Agressive\)", output);
-        Assert.Contains("[Enemy] group 84 spawns in ZONE_811", output);
+        Assert.Contains("[Enemy] group 84 spawns in ZONE_811_AREA_C", output);
         Assert.Equal(2, Regex.Matches(output, @"Enemy_82_\d+ spawned in ZONE_811").Count);
         Assert.Contains("[Level] ZONE_811_AREA_C has an enemy spawn point at (5.00, 0.00, 20.00)", output);
         Assert.True(WorldEventManager.Current.m_uniqueWorldEventObjectMap.ContainsKey("SpawnPoint_ZONE_811_0_0"));

@@ -152,7 +152,7 @@ public class Mastermind
 
     public void SpawnGroup(Vector3 position, AIG_CourseNode node, EnemyGroupType groupType, eEnemyGroupSpawnType spawnType, EnemyGroupDataBlock groupData, float populationScore, Vector3 spawnOnLineVec, Il2CppSystem.Object spawnPlacement)
     {
-        Screen.Show("Enemy", $"group {groupData?.persistentID} spawns in {node.m_zone.AliasName} at {position} ({groupType}, {spawnType})");
+        Screen.Show("Enemy", $"group {groupData?.persistentID} spawns in {node.m_area.name} at {position} ({groupType}, {spawnType})");
         foreach (var role in groupData?.Roles ?? new())
             for (int i = 0; i < role.Count; i++) EnemyAgent.SpawnEnemy(role.Enemy, position, node, AgentMode.Hibernate);
     }

@@ -110,11 +110,10 @@ namespace UpdatedExtraSettings.Patches.ActionClasses
 
                 if (info.RandomSpawn)
                 {
-                    // Uses the synced random number so that every player picks the same area. The
-                    // range covers the length of PossibleAreas, but the result indexes the zone's
-                    // m_areas.
+                    // Uses the synced random number so that every player picks the same area of
+                    // PossibleAreas.
                     ExtraManager.SyncGenerateRandomNumber(0, info.PossibleAreas.Length);
-                    AreaIndex = ExtraManager.SyncedNumber;
+                    AreaIndex = info.PossibleAreas[ExtraManager.SyncedNumber];
                     TargetArea = TargetZone.m_areas[AreaIndex];
                     SpawnPos = TargetArea.m_courseNode.GetRandomPositionInside();
                 }
