@@ -31,7 +31,8 @@ public class EnemyScanTests
         [{ "LevelID": 82, "internalEnabled": true, "SyncScans": [], "WorldObjectInteractions": [{ "WorldObjectName": "WE_Console_82", "CheckForItems": true,
              "ItemsToCheckFor": [{ "ItemID": 87, "AmountNeeded": 2 }, { "ItemID": 88, "AmountNeeded": 1 }] }] },
          { "LevelID": 83, "internalEnabled": true, "WorldObjectInteractions": [], "SyncScans": [{ "ChainedPuzzleID": 86,
-             "ConnectedScans": [[{ "TargetChainedPuzzleIndex": 86, "Index": 0 }, { "TargetChainedPuzzleIndex": 86, "Index": 1 }]] }] }]
+             "ConnectedScans": [[{ "TargetChainedPuzzleIndex": 86, "Index": 0 }, { "TargetChainedPuzzleIndex": 86, "Index": 1 }],
+                [{ "TargetChainedPuzzleIndex": 86, "Index": 3 }, { "TargetChainedPuzzleIndex": 86, "Index": 4 }]] }] }]
         """;
 
     static void ScanConfigs()
@@ -127,15 +128,18 @@ public class EnemyScanTests
     }
 
     [Fact]
-    public void SyncedScansPushAScanningStateToTheGroupWithOnePlayer()
+    public void SyncedScansPushAScanningStateToTheirOwnGroupWithOnePlayer()
     {
         ScanConfigs();
         Game.Level(83);
 
         var output = Game.Run("terminal 0 0 0 0 START_SCAN", "wait 1", "scan");
 
-        var pushed = output.IndexOf("CP_Bioscan_Core_1 of chained puzzle 86: Scanning");
-        Assert.True(pushed >= 0 && pushed < output.IndexOf("CP_Bioscan_Core_0 of chained puzzle 86: Scanning"), output);
+        // Groups [0, 1] and [3, 4]: a scan pushes its state to its partner before its own shows; scan 2 is in no group.
+        Assert.Contains("Core_1 of chained puzzle 86: Scanning\n[Scan] CP_Bioscan_Core_0 of chained puzzle 86: Scanning", output);
+        Assert.Contains("Core_2 of chained puzzle 86: Scanning\n[Scan] CP_Bioscan_Core_2 of chained puzzle 86: Finished", output);
+        Assert.Contains("Core_4 of chained puzzle 86: Scanning\n[Scan] CP_Bioscan_Core_3 of chained puzzle 86: Scanning", output);
+        Assert.True(output.IndexOf("Core_4 of chained puzzle 86: Scanning") > output.IndexOf("Core_2 of chained puzzle 86: Finished"), output);
         Assert.Contains("chained puzzle 86 solved", output);
     }
 

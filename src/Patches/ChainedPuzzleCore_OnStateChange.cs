@@ -24,7 +24,7 @@ namespace UpdatedExtraSettings.Patches
                 return true;
 
             ClusterScanManager scanManager = null;
-            SyncScanManager.Current.ScanManagers.TryGetValue(__instance.m_owner.Cast<ChainedPuzzleInstance>(), out scanManager);
+            SyncScanManager.Current.ScanManagers.TryGetValue(__instance, out scanManager);
 
             if (scanManager == null) return true;
 

@@ -13,13 +13,13 @@ internal class ClusterScanManager
     public ClusterScanManager(ChainedPuzzleInstance instance)
     {
         _instance = instance;
-
-        // Registering a second manager for the same instance throws, since Dictionary.Add rejects
-        // duplicate keys.
-        SyncScanManager.Current.RegisterScanManager(instance, this);
     }
 
-    public void RegisterBioscanCore(CP_Bioscan_Core core) => BioscanCores.Add(core);
+    public void RegisterBioscanCore(CP_Bioscan_Core core)
+    {
+        BioscanCores.Add(core);
+        SyncScanManager.Current.RegisterScanManager(core, this);
+    }
     /// <summary>
     /// True only once every core has finished; an empty list also returns true.
     /// </summary>

@@ -5,7 +5,7 @@ namespace UpdatedExtraSettings.Managers.ScanManagers;
 internal class SyncScanManager
 {
     public static SyncScanManager Current;
-    public Dictionary<ChainedPuzzleInstance, ClusterScanManager> ScanManagers = new Dictionary<ChainedPuzzleInstance, ClusterScanManager>();
+    public Dictionary<CP_Bioscan_Core, ClusterScanManager> ScanManagers = new Dictionary<CP_Bioscan_Core, ClusterScanManager>();
 
     public SyncScanManager()
     {
@@ -15,7 +15,7 @@ internal class SyncScanManager
         Patches.ActionClasses.BuilderActions.OnLevelCleanup += OnLevelCleanup;
     }
 
-    public void RegisterScanManager(ChainedPuzzleInstance instance, ClusterScanManager manager) => ScanManagers.Add(instance, manager);
+    public void RegisterScanManager(CP_Bioscan_Core core, ClusterScanManager manager) => ScanManagers.Add(core, manager);
 
     public void OnLevelCleanup()
     {
