@@ -123,9 +123,12 @@ public class EventTests
     public void EditPlayerInventoryChangesEquipsAndRemoves()
     {
         const string edit = """{"Type":"EditPlayerInventory","ExtraData":{"InventoryEditInfo":{"TargetSlot":"GearStandard",""";
+        Game.Start();
         var pistol = GearManager.GetAllGearForSlot(InventorySlot.GearStandard)[0];
         Assert.Contains($"GearStandard is now {pistol} (equipped)", OnLevel(edit + "\"ChangeWeapon\":true}}}"));
         Assert.DoesNotContain("GearMelee", Event(edit.Replace("GearStandard", "GearMelee") + "\"ChangeWeapon\":true,\"Conditions\":[{\"InventorySlot\":\"GearMelee\"}]}}}"));
+        var hammer = GearManager.GetAllGearForSlot(InventorySlot.GearMelee)[0];
+        Assert.Contains($"GearMelee is now {hammer} (equipped)", Event(edit.Replace("GearStandard", "GearMelee") + "\"ChangeWeapon\":true,\"Conditions\":[{\"InventorySlot\":\"GearStandard\"}]}}}"));
         Assert.Contains($"equipped GearStandard: {pistol}", Event(edit + "\"IsSinglePlayer\":true,\"EquipSlot\":true}}}"));
         Assert.Contains("GearStandard removed", Event(edit + "\"RemoveSlot\":true}}}"));
     }

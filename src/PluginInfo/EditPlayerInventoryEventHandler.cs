@@ -8,10 +8,6 @@ namespace UpdatedExtraSettings.PluginInfo
 {
     public class EditPlayerInventoryEventHandler : ICustomEventHandler
     {
-        /// <summary>
-        /// Every condition is checked against each of these four slots.
-        /// </summary>
-        private List<InventorySlot> gearSlots = new() { InventorySlot.GearMelee, InventorySlot.GearStandard, InventorySlot.GearSpecial, InventorySlot.GearClass };
         public EditPlayerInventoryEventHandler()
         {
             PluginSetup.LogSource.LogDebug($"{nameof(EditPlayerInventoryEventHandler)} has been created");
@@ -33,8 +29,7 @@ namespace UpdatedExtraSettings.PluginInfo
 
         GearIDRange GetGearIDRange(InventorySlot slot, int index) => GearManager.GetAllGearForSlot(slot)[index];
         /// <summary>
-        /// A null or empty list passes. Otherwise every condition must match all four gear slots,
-        /// so two conditions naming different gear can never both hold.
+        /// A null or empty list passes. Otherwise every condition must match the slot that it names.
         /// </summary>
         bool AreConditionsMet(List<WeaponCondition> conditions)
         {
@@ -45,10 +40,7 @@ namespace UpdatedExtraSettings.PluginInfo
                 return true;
 
             foreach (WeaponCondition condition in conditions)
-            {
-                for (int i = 0; i < gearSlots.Count; i++)
-                    conditionsMet.Add(DoWeaponConditionsMatch(condition, gearSlots[i]));
-            }
+                conditionsMet.Add(DoWeaponConditionsMatch(condition, condition.InventorySlot));
             return !conditionsMet.Contains(false);
         }
 
