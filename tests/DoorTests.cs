@@ -114,8 +114,9 @@ public class DoorTests
         Game.Run("terminal 0 0 0 1 REPAIR_DOOR", "wait 1", "scan", "wait 2", "checkpoint store", "wait 5");
         Assert.False(GuiManager.PlayerLayer.m_objectiveTimer.Active);
 
-        Game.Run("checkpoint reload");
+        Assert.Contains("[Timer] timer shown", Game.Run("checkpoint reload"));
 
+        Assert.True(GuiManager.PlayerLayer.m_objectiveTimer.Active);
         Assert.InRange(GuiManager.PlayerLayer.m_objectiveTimer.Seconds, 3.9f, 4.1f);
         Assert.Contains("Door to ZONE_704 has been unlocked", Game.Run("wait 5"));
     }

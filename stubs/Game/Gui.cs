@@ -183,7 +183,7 @@ public class PUI_ObjectiveTimer
     {
         Seconds = time;
         int whole = (int)MathF.Ceiling(Math.Max(0f, time));
-        if (whole != lastShown && (whole % 5 == 0 || whole <= 3)) Screen.Show("Timer", $"{Title} {whole}");
+        if (Active && whole != lastShown && (whole % 5 == 0 || whole <= 3)) Screen.Show("Timer", $"{Title} {whole}");
         lastShown = whole;
     }
 }

@@ -91,7 +91,7 @@ namespace UpdatedExtraSettings.GameScripts.TimedDoors
 			// Restores the stored timer state; the terminal lines are re-added on the next Update
 			// through hasBeenReset.
 			remainingTime = remainingTimeOnCheckpoint;
-			showTimer = isTimerBeingShownCheckpoint;
+			StartStopTimer(isTimerBeingShownCheckpoint);
 			enemyWaveIndex = enemyWaveIndexOnCheckpoint;
 			hasBeenReset = true;
 			// Cleared so a command used again after the reload is handled once more.
