@@ -37,4 +37,18 @@ public class LevelTests
         Assert.True(setUp < output.IndexOf("[Game] state ReadyToStartLevel"), output);
         Game.Config("TimedDoors.json", "[]");
     }
+
+    [Fact]
+    public void ANewBuildDropsTheLastLevelsCheckpointListeners()
+    {
+        Game.Config("HackSecurityDoor.json", """[{ "LevelID": 70, "internalEnabled": true, "DoorLockInfo": [{ "ChainedPuzzleID": 70 }] }]""");
+        Assert.Contains("Locks can be hacked", Game.Level(70));
+        Game.Config("HackSecurityDoor.json", "[]");
+        Game.Level(2);
+
+        var output = Game.Run("checkpoint reload");
+
+        Assert.DoesNotContain("Locks can be hacked", output);
+        Assert.Contains("RESET MANAGER: Oncheckpointreload", output);
+    }
 }

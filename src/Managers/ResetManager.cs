@@ -23,6 +23,8 @@ public class ResetManager
     {
         Generator_Core_Setup_PF.GenInfo.Clear();
         HSUActivatorScripts.Clear();
+        // The last level's scripts were destroyed with it; managers that are no scripts stay.
+        CheckpointEvents.RemoveAll(checkpointEvent => checkpointEvent is UnityEngine.Object script && !script);
         LogSource.LogDebug("Clearing dictionaries for ResetManager");
     }
 
