@@ -89,7 +89,8 @@ public class EventTests
         Assert.Equal(3, output.Split('\n').Count(l => l.Contains("despawned")));
         output = OnLevel("""{"Type":"CleanupEnemiesInZone","Duration":1}""");
         Assert.Single(output.Split('\n'), l => l.Contains("died in ZONE_400"));
-        Assert.Equal(2, Game.Run("wait 2.5").Split('\n').Count(l => l.Contains("died in ZONE_400")));
+        // An enemy killed by a player during the wait is not looked for again; the rest still die.
+        Assert.Equal(2, Game.Run("kill 41", "wait 2.5").Split('\n').Count(l => l.Contains("died in ZONE_400")));
     }
 
     [Fact]

@@ -51,9 +51,11 @@ namespace UpdatedExtraSettings.PluginInfo.Handlers
         }
         System.Collections.IEnumerator KillEnemiesDelayed(Il2CppSystem.Collections.Generic.List<EnemyAgent> enemiesToKill, bool despawn, float duration)
         {
-            // The node's live list is read on each step, so its count can change during the waits.
-            for (int i = enemiesToKill.Count - 1; i >= 0; i--)
+            // The node's live list is read on each step: the last enemy still in it goes next, so
+            // enemies that die during the waits are not looked for again.
+            while (enemiesToKill.Count > 0)
             {
+                int i = enemiesToKill.Count - 1;
                 if (despawn)
                     enemiesToKill[i].OnDeSpawn();
                 else enemiesToKill[i].Damage.MeleeDamage(enemiesToKill[i].Damage.HealthMax, null, Vector3.zero, Vector3.forward, 0, 1f, 1f, 1f, 1f, false, default, 0u);
