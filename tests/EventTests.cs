@@ -118,6 +118,8 @@ public class EventTests
     {
         Assert.Contains("Host warped to Dimension_1", OnLevel("""{"Type":"WarpSinglePlayer","DimensionIndex":1,"ExtraData":{"SinglePlayerWarpInfo":{"RandomWarpPoint":true}}}"""));
         Assert.InRange(PlayerManager.GetLocalPlayerAgent().transform.position.x, 408f, 412f);
+        // Without RandomWarpPoint, the player lands on a spawn point of the dimension's own level: its one area.
+        Assert.Contains("Host warped to Dimension_1 at (410.00, 0.00, 0.00)", Event("""{"Type":"WarpSinglePlayer","DimensionIndex":1,"ExtraData":{"SinglePlayerWarpInfo":{}}}"""));
     }
 
     [Fact]

@@ -167,7 +167,9 @@ namespace LevelGeneration
 
     public class DimensionLevel
     {
-        public Transform GetRandomSpawnPoint() => new GameObject("SpawnPoint").transform;
+        internal List<LG_Area> m_areas = new();
+        /// <summary>A point of the dimension's own level: one of its areas, picked at random.</summary>
+        public Transform GetRandomSpawnPoint() => m_areas[UnityEngine.Random.Range(0, m_areas.Count)].transform;
     }
 
     public class LG_Layer
@@ -223,6 +225,7 @@ namespace LevelGeneration
                 area.m_courseNode = new AIG_CourseNode { m_zone = this, m_area = area, m_dimension = dimension, LayerType = layer.m_type, Position = new Vector3(data.Alias, 0, i * 10) };
                 area.transform.position = area.m_courseNode.Position;
                 m_areas.Add(area);
+                dimension.DimensionLevel.m_areas.Add(area);
                 m_courseNodes.Add(area.m_courseNode);
                 dimension.CourseGraph.m_nodes.Add(area.m_courseNode);
             }
