@@ -156,7 +156,9 @@ namespace LevelGeneration
         public eDimensionIndex DimensionIndex;
         public List<LG_Layer> Layers = new();
         public AIG_CourseGraph CourseGraph = new();
-        public DimensionLevel DimensionLevel = new();
+        public DimensionLevel DimensionLevel;
+
+        public Dimension() => DimensionLevel = new() { CourseGraph = CourseGraph };
 
         public static bool GetDimension(eDimensionIndex index, out Dimension dimension)
         {
@@ -167,9 +169,9 @@ namespace LevelGeneration
 
     public class DimensionLevel
     {
-        internal List<LG_Area> m_areas = new();
-        /// <summary>A point of the dimension's own level: one of its areas, picked at random.</summary>
-        public Transform GetRandomSpawnPoint() => m_areas[UnityEngine.Random.Range(0, m_areas.Count)].transform;
+        internal AIG_CourseGraph CourseGraph;
+        /// <summary>A point of the dimension's own level: the area of one of its course nodes, picked at random.</summary>
+        public Transform GetRandomSpawnPoint() => CourseGraph.m_nodes[UnityEngine.Random.Range(0, CourseGraph.m_nodes.Count)].m_area.transform;
     }
 
     public class LG_Layer
@@ -225,7 +227,6 @@ namespace LevelGeneration
                 area.m_courseNode = new AIG_CourseNode { m_zone = this, m_area = area, m_dimension = dimension, LayerType = layer.m_type, Position = new Vector3(data.Alias, 0, i * 10) };
                 area.transform.position = area.m_courseNode.Position;
                 m_areas.Add(area);
-                dimension.DimensionLevel.m_areas.Add(area);
                 m_courseNodes.Add(area.m_courseNode);
                 dimension.CourseGraph.m_nodes.Add(area.m_courseNode);
             }
