@@ -114,11 +114,15 @@ public class DoorTests
         Game.Run("terminal 0 0 0 1 REPAIR_DOOR", "wait 1", "scan", "wait 2", "checkpoint store", "wait 5");
         Assert.False(GuiManager.PlayerLayer.m_objectiveTimer.Active);
 
-        Assert.Contains("[Timer] timer shown", Game.Run("checkpoint reload"));
+        var output = Game.Run("checkpoint reload");
+        Assert.Contains("[Timer] timer shown", output);
 
         Assert.True(GuiManager.PlayerLayer.m_objectiveTimer.Active);
         Assert.InRange(GuiManager.PlayerLayer.m_objectiveTimer.Seconds, 3.9f, 4.1f);
-        Assert.Contains("Door to ZONE_704 has been unlocked", Game.Run("wait 5"));
+        output += Game.Run("wait 5");
+        Assert.Contains("Door to ZONE_704 has been unlocked", output);
+        // Both waves went out before the checkpoint, so neither goes out again.
+        Assert.DoesNotContain("[Enemy wave]", output);
     }
 
     [Fact]

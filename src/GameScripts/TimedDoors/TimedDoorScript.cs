@@ -162,9 +162,6 @@ namespace UpdatedExtraSettings.GameScripts.TimedDoors
 			{
 				_terminal.AddLine(TerminalLineType.Normal, terminalTextWithDoor);
 				_terminal.AddLine("");
-				// This overrides the index restored in OnCheckpointReload, so every wave spawns
-				// again after a reload.
-				enemyWaveIndex = 0; // Reset wave index whenever the checkpoint has been reloaded.
 				hasBeenReset = false;
 			}
 
