@@ -59,10 +59,11 @@ public class PowerZoneTests
     [Fact]
     public void DropTypesTheObjectiveOutWhenDisplayedSlowly()
     {
-        var output = Drop(61);
+        // A frame a character: the formatted header takes about five seconds here.
+        var output = Drop(61) + Game.Run("wait 1");
 
         Assert.Contains("[Objective] [MAIN] P\n[Sound] TERMINAL_INPUT_1ST_PERSON", output);
-        Assert.Contains("[Objective] [MAIN] Power ({0}/{1})\n", output);
+        Assert.Contains("[Objective] [MAIN] POWER (<color=orange>0</color>/<color=orange>2</color>)\n", output);
         Assert.Contains("[Objective] [MAIN] POWER (0/2)", output);
     }
 
@@ -75,6 +76,7 @@ public class PowerZoneTests
 
         Assert.Contains("BIOMETRIC SCAN NEEDED", output);
         Assert.Contains("[Warden intel] <color=orange>ZONE_600</color> HAS BEEN POWERED!", output);
+        Assert.Contains("[Objective] [MAIN] RESTORE POWER (<color=orange>1</color>/<color=orange>4</color>)", output);
         Assert.Contains("[Warden event] AllLightsOn", output);
         Assert.Contains("[Lights] ZONE_600 lights on", output);
         Assert.Contains("[Sound] LIGHTS_ON_INTENSITY_4", output);
@@ -149,8 +151,7 @@ public class PowerZoneTests
 
         var output = Game.Run("power 0 0 3 0");
 
-        var stale = output.IndexOf("[Objective] [MAIN] RESTORE POWER (<color=orange>0</color>");
-        Assert.True(stale >= 0 && output.IndexOf("[Objective] [MAIN] RESTORE POWER (1/4)") > stale, output);
+        Assert.Contains("[Objective] [MAIN] RESTORE POWER (1/4)", output);
         Assert.Contains("[Sub-objective] <color=orange>1</color> OF <color=orange>4</color> ZONES", output);
     }
 

@@ -43,9 +43,9 @@ namespace UpdatedExtraSettings.Managers.PowerOnZones
 
         ElevatorPowerInfo onElevatorDropInfo;
 
-        string formattedHeader;
+        string formattedHeader => string.Format(configData.ObjectiveHeader.ToUpper(), ColoredAmountCompleted, ColoredAmountNeeded);
 
-        string formattedSubObjective;
+        string formattedSubObjective => string.Format(configData.SubObjectiveText.ToUpper(), ColoredAmountCompleted, ColoredAmountNeeded);
 
         public bool isReadyToUpdate;
 
@@ -84,10 +84,6 @@ namespace UpdatedExtraSettings.Managers.PowerOnZones
             // without cleanup runs the drop sequence twice.
             LevelAPI.OnEnterLevel += StartOnElevatorDrop;
             isReadyToUpdate = false;
-            // Formatted once here while AmountCompleted is 0, so later updates show these stored
-            // strings rather than the current count.
-            formattedHeader = string.Format(configData.ObjectiveHeader.ToUpper(), ColoredAmountCompleted, ColoredAmountNeeded);
-            formattedSubObjective = string.Format(configData.SubObjectiveText.ToUpper(), ColoredAmountCompleted, ColoredAmountNeeded);
 
             PluginSetup.LogSource.LogDebug("PowerZoneObjectiveManager: Data has been set");
         }
@@ -195,13 +191,13 @@ namespace UpdatedExtraSettings.Managers.PowerOnZones
 
         public IEnumerator DisplayWardenObjective()
         {
-            // Spreads TimeToDisplay across characters: a 20-character header with TimeToDisplay 4
-            // waits 0.2 s per character.
-            float timeToDisplayMainObjective = configData.TimeToDisplay / configData.ObjectiveHeader.Length;
-            float timeToDisplaySubObjective = configData.TimeToDisplay / configData.SubObjectiveText.Length;
+            // Spreads TimeToDisplay across the characters typed: a 20-character header with
+            // TimeToDisplay 4 waits 0.2 s per character.
+            float timeToDisplayMainObjective = configData.TimeToDisplay / formattedHeader.Length;
+            float timeToDisplaySubObjective = configData.TimeToDisplay / formattedSubObjective.Length;
             string newString = "";
             string Header = configData.ObjectiveHeader;
-            foreach (char character in configData.ObjectiveHeader)
+            foreach (char character in formattedHeader)
             {
                 newString += character.ToString();
                 ExtraManager.SetMainObjective(newString, configData.LayerToComplete);
@@ -210,8 +206,6 @@ namespace UpdatedExtraSettings.Managers.PowerOnZones
             }    
             newString = "";
             Header = configData.SubObjectiveText;
-            // Types the formatted sub-objective but paces it by the raw text's length, so the
-            // total time can differ from TimeToDisplay.
             foreach(char character in formattedSubObjective)
             {
                 newString += character.ToString();
