@@ -111,7 +111,7 @@ namespace UpdatedExtraSettings.Patches.ActionClasses
             var owner = __instance.m_owner.Cast<ChainedPuzzleInstance>();
             // All child cores are cast to bioscan cores, so a cluster's children are expected to
             // be bioscans.
-            List<CP_Bioscan_Core> cores = __instance.m_childCores.ToList().Cast<CP_Bioscan_Core>().ToList();
+            List<CP_Bioscan_Core> cores = __instance.m_childCores.ToList().Select(core => core.Cast<CP_Bioscan_Core>()).ToList();
 
             if (CoresPerInstances.TryGetValue(owner.Data.persistentID, out var dict))
             {
