@@ -120,6 +120,14 @@ public class EventTests
         Assert.InRange(PlayerManager.GetLocalPlayerAgent().transform.position.x, 408f, 412f);
         // Without RandomWarpPoint, the player lands on a spawn point of the dimension's own level: its one area.
         Assert.Contains("Host warped to Dimension_1 at (410.00, 0.00, 0.00)", Event("""{"Type":"WarpSinglePlayer","DimensionIndex":1,"ExtraData":{"SinglePlayerWarpInfo":{}}}"""));
+        // A random player is one of the alive ones: with the host dead, the second player goes.
+        var second = new UnityEngine.GameObject("PlayerAgent_Second").AddComponent<PlayerAgent>();
+        (second.Owner, second.CourseNode) = (new SNetwork.SNet_Player { NickName = "Second" }, PlayerManager.GetLocalPlayerAgent().CourseNode);
+        PlayerManager.PlayerAgentsInLevel.Add(second);
+        PlayerManager.GetLocalPlayerAgent().Damage.Health = 0;
+        Assert.Contains("Second warped to Dimension_1", Event("""{"Type":"WarpSinglePlayer","DimensionIndex":1,"ExtraData":{"SinglePlayerWarpInfo":{"RandomPlayer":true}}}"""));
+        PlayerManager.PlayerAgentsInLevel.Remove(second);
+        UnityEngine.Object.Destroy(second.gameObject);
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using GameData;
 using LevelGeneration;
 using Player;
+using System.Linq;
 using UnityEngine;
 using UpdatedExtraSettings.ConfigFiles.WardenEventInfo;
 using Random = UnityEngine.Random;
@@ -16,10 +17,9 @@ namespace UpdatedExtraSettings.PluginInfo
         public void Trigger(ExtendedWardenData data)
         {
             WarpSinglePlayerInfo info = data.ExtraData.SinglePlayerWarpInfo;
-            // The random range has an exclusive upper bound of the alive count, yet the index goes
-            // into the list of all players in the level.
+            // A random index is drawn over the alive count and picks among the alive players.
             int playerIndex = data.ExtraData.SinglePlayerWarpInfo.RandomPlayer ? Builder.SessionSeedRandom.Range(0, PlayerManager.AlivePlayerAgentsInLevel, "NO_TAG") : info.PlayerIndex;
-            PlayerAgent agentToWarp = PlayerManager.PlayerAgentsInLevel[playerIndex];
+            PlayerAgent agentToWarp = info.RandomPlayer ? PlayerManager.PlayerAgentsInLevel.ToArray().Where(player => player.Alive).ElementAt(playerIndex) : PlayerManager.PlayerAgentsInLevel[playerIndex];
             PluginSetup.LogSource.LogDebug($"Attempting to warp {agentToWarp.Owner.NickName}");
 
             if (Dimension.GetDimension(data.DimensionIndex, out var dimension))

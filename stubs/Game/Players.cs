@@ -170,6 +170,7 @@ namespace Player
         public bool IsLocallyOwned = true;
         public Vector3 TargetLookDir = Vector3.forward;
         public Dam_PlayerDamage Damage = new();
+        public bool Alive => Damage.Health > 0;
         public PlayerLocomotion Locomotion;
         public LevelGeneration.FPItemHolder FPItemHolder = new();
 
@@ -190,7 +191,7 @@ namespace Player
         public static PlayerManager Current = new();
         public PlayerAgent m_localPlayerAgentInLevel;
         public static List<PlayerAgent> PlayerAgentsInLevel = new();
-        public static int AlivePlayerAgentsInLevel => PlayerAgentsInLevel.Count(p => p.Damage.Health > 0);
+        public static int AlivePlayerAgentsInLevel => PlayerAgentsInLevel.Count(p => p.Alive);
         public static PlayerAgent GetLocalPlayerAgent() => Current.m_localPlayerAgentInLevel;
 
         /// <summary>The local player, the host, drops into the level.</summary>
