@@ -86,6 +86,9 @@ public class SyncSentryTests
         Assert.Equal(1f, sentry.Ammo);
         Assert.Contains("[Item] Throwable Sentry despawned", output);
         Assert.Contains("Throwable Sentry marker hidden", output);
+        // One that lands in the next zone belongs to that zone's course node, not the host's.
+        Assert.Contains("spawned at (91.00, 0.00, 0.00) with 4/10 ammo, in ZONE_91_AREA_A", Game.Run("throw 90 91 0 0"));
+        Sentry().Replicator.Despawn();
     }
 
     [Fact]

@@ -20,6 +20,15 @@ namespace AIGraph
         public Il2CppSystem.Collections.Generic.List<EnemyAgent> m_enemiesInNode = new();
         public bool IsValid => m_zone;
         public Vector3 GetRandomPositionInside() => Position + new Vector3(UnityEngine.Random.Range(-2f, 2f), 0, UnityEngine.Random.Range(-2f, 2f));
+
+        /// <summary>The dimension's course node nearest to the position, if one lies within the search distance.</summary>
+        public static bool TryGetCourseNode(eDimensionIndex dimensionIndex, Vector3 position, float searchDistance, out AIG_CourseNode courseNode)
+        {
+            courseNode = LevelGeneration.Dimension.GetDimension(dimensionIndex, out var dimension)
+                ? dimension.CourseGraph.m_nodes.Where(node => (node.Position - position).magnitude <= searchDistance).OrderBy(node => (node.Position - position).magnitude).FirstOrDefault()
+                : null;
+            return courseNode != null;
+        }
     }
 
     public class AIG_CourseGraph

@@ -312,7 +312,7 @@ public static class ItemReplicationManager
         sentry.Ammo = ammo;
         sentry.m_interactPickup = sentry.gameObject.AddComponent<Interact_Base>();
         sentry.m_navMarkerPlacer = sentry.gameObject.AddComponent<LG_PlaceNavMarkerOnGO>();
-        Screen.Show("Item", $"{gear.PublicName} spawned at {position} with {ammo}/{ammoMax} ammo");
+        Screen.Show("Item", $"{gear.PublicName} spawned at {position} with {ammo}/{ammoMax} ammo, in {node.m_area.name}");
         sentry.OnSpawn(new pGearSpawnData { gearIDRange = gear, courseNode = new AIGraph.pCourseNode(node), position = position, ammo = ammo, ammoMax = ammoMax });
         return sentry;
     }

@@ -15,6 +15,7 @@ namespace Agents
         public AIG_CourseNode CourseNode;
         public Vector3 Position => transform.position;
         public AIG_CourseNode GetCourseNode() => CourseNode;
+        public eDimensionIndex DimensionIndex => CourseNode.m_dimension.DimensionIndex;
     }
 }
 

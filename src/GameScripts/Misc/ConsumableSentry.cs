@@ -65,7 +65,10 @@ namespace UpdatedExtraSettings.GameScripts.Misc
             if (!SNetwork.SNet.IsMaster)
                 return;
 
-            ItemReplicationManager.SpawnGear(SentryGunGear, null, ItemMode.World, position, rotation, Player.PlayerManager.GetLocalPlayerAgent().CourseNode, Owner, StartingAmmo, MaxAmmo);
+            // The sentry belongs to the course node where it landed; off the course graph it takes the host's.
+            if (!AIGraph.AIG_CourseNode.TryGetCourseNode(Owner.DimensionIndex, position, 1f, out var courseNode))
+                courseNode = Player.PlayerManager.GetLocalPlayerAgent().CourseNode;
+            ItemReplicationManager.SpawnGear(SentryGunGear, null, ItemMode.World, position, rotation, courseNode, Owner, StartingAmmo, MaxAmmo);
             ReplicationWrapper.Replicator.Despawn();
             
         }
