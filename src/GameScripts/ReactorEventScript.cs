@@ -207,7 +207,7 @@ public class ReactorEventScript : MonoBehaviour, ICheckpointEvent
                     completedObjectives = 0;
                 }
                 
-                if (wardenEvents.Count > 0)
+                if (wardenEvents.Count > eventIndex)
                     wardenEvents[eventIndex].CallWardenEventsFromList();
                 break;
             }
@@ -285,9 +285,9 @@ public class ReactorEventScript : MonoBehaviour, ICheckpointEvent
         if (!Reactor.ReadyForVerification) return;
         if (onVerifyDone.Count > 0 && canTriggerVerifyAction)
         {
-            // The count is read anew each pass while items are dequeued, so a queue of 3 replays
-            // only 2 here, and the rest wait for a later verification phase.
-            for (int i = 0; i < onVerifyDone.Count; i++)
+            // Each queued completion is replayed once; one that queues itself again waits for a
+            // later verification phase.
+            for (int i = onVerifyDone.Count; i > 0; i--)
             {
                 Action currentAction = onVerifyDone.Dequeue();
                 currentAction?.Invoke();
@@ -335,11 +335,13 @@ public class ReactorEventScript : MonoBehaviour, ICheckpointEvent
             Player.PlayerManager.Current.m_localPlayerAgentInLevel.Damage.ExplosionDamage(100f, default, default);
     }
     /// <summary>
-    /// Same reset as OnCheckPoint: counts go to 0 and generators and uplinks are reset too.
+    /// Same reset as OnCheckPoint: counts go to 0 and generators and uplinks are reset too;
+    /// completions queued before the reload are dropped.
     /// </summary>
     public void OnCheckpointReload()
     {
         completedObjectives = 0;
+        onVerifyDone.Clear();
         if (GeneratorScripts.Count > 0)
         {
             for (int i = 0; i < GeneratorScripts.Count; i++)
