@@ -200,102 +200,99 @@ namespace UpdatedExtraSettings.Patches
                         && playerSlot.player != null 
                         && playerSlot.player.IsInSlot)
                     {
-                        // color1 dims the report of a player whose health is at zero or below;
-                        // color2 is the normal report colour.
-                        Color color1 = new Color(0.3f, 0.3f, 0.3f, 0.4f);
-                        Color color2 = new Color(1f, 1f, 1f, 0.65f);
-                        __instance.m_playerReports[index].SetColor(color2);
+                        // dimmedColor is for a player whose health is at zero or below.
+                        Color dimmedColor = new Color(0.3f, 0.3f, 0.3f, 0.4f);
+                        Color normalColor = new Color(1f, 1f, 1f, 0.65f);
+                        __instance.m_playerReports[index].SetColor(normalColor);
                         __instance.m_playerReports[index].m_name.text = "<color=red>" 
                             + playerSlot.player.NickName + "</color>";
 
-                        var backpack1 = 
+                        var backpack = 
                             Player.PlayerBackpackManager.GetBackpack(playerSlot.player);
                         string gear = 
                             "<size=150%><nobr>" 
-                            + Localization.Text.Get((uint)10027)
+                            + Localization.Text.Get(10027)
                             + "</nobr></size>\n<color=white>";
 
-                        if (backpack1 != null)
+                        if (backpack != null)
                         {
                             // TryGetArchetypeName writes into the same variable each time. An
                             // entry is only appended when the call reports success.
-                            string empty = string.Empty;
+                            string archetypeName = string.Empty;
 
-                            if (__instance.TryGetArchetypeName(backpack1, Player.InventorySlot.GearStandard, ref empty))
-                                gear = gear + empty + "\n";
-                            if (__instance.TryGetArchetypeName(backpack1, Player.InventorySlot.GearSpecial, ref empty))
-                                gear = gear + empty + "\n";
-                            if (__instance.TryGetArchetypeName(backpack1, Player.InventorySlot.GearClass, ref empty))
-                                gear = gear + empty + "\n";
-                            if (__instance.TryGetArchetypeName(backpack1, Player.InventorySlot.GearMelee, ref empty))
-                                gear = gear + empty + "\n";
+                            if (__instance.TryGetArchetypeName(backpack, Player.InventorySlot.GearStandard, ref archetypeName))
+                                gear = gear + archetypeName + "\n";
+                            if (__instance.TryGetArchetypeName(backpack, Player.InventorySlot.GearSpecial, ref archetypeName))
+                                gear = gear + archetypeName + "\n";
+                            if (__instance.TryGetArchetypeName(backpack, Player.InventorySlot.GearClass, ref archetypeName))
+                                gear = gear + archetypeName + "\n";
+                            if (__instance.TryGetArchetypeName(backpack, Player.InventorySlot.GearMelee, ref archetypeName))
+                                gear = gear + archetypeName + "\n";
                         }
 
-                        string str1 = gear + "</color></size>";
-                        Player.PlayerAgent returnValue = playerSlot
+                        string gearText = gear + "</color></size>";
+                        Player.PlayerAgent playerAgent = playerSlot
                             .player.PlayerAgent.TryCast<Player.PlayerAgent>();
                         // The random medical status is kept only if there is no PlayerAgent.
                         // Otherwise health bands replace it: above 0.7, above 0.5, above 0.3,
                         // above 0, and finally zero or below.
-                        string str2 = __instance.RandMedicalStatus();
+                        string medicalStatus = __instance.RandMedicalStatus();
 
-                        if (returnValue != null)
+                        if (playerAgent != null)
                         {
-                            float healthRel = returnValue.Damage.GetHealthRel();
+                            float healthRel = playerAgent.Damage.GetHealthRel();
                             
-                            // The float thresholds are widened to double, so 0.7f is compared as
-                            // 0.699999988079071. A health of exactly 0.7f does not count as above
-                            // 0.7.
-                            if ((double)healthRel > 0.699999988079071)
-                                str2 = Localization.Text.Get((uint)10031);
-                            else if ((double)healthRel > 0.5)
-                                str2 = Localization.Text.Get((uint)10032);
-                            else if ((double)healthRel > 0.300000011920929)
-                                str2 = Localization.Text.Get((uint)10033);
-                            else if ((double)healthRel > 0.0)
+                            // A health of exactly 0.7 does not count as above 0.7.
+                            if (healthRel > 0.7f)
+                                medicalStatus = Localization.Text.Get(10031);
+                            else if (healthRel > 0.5f)
+                                medicalStatus = Localization.Text.Get(10032);
+                            else if (healthRel > 0.3f)
+                                medicalStatus = Localization.Text.Get(10033);
+                            else if (healthRel > 0f)
                             {
-                                str2 = "<color=red>" + Localization.Text.Get((uint)10034) + "</color>";
+                                medicalStatus = "<color=red>" + Localization.Text.Get(10034) + "</color>";
                             }
                             else
                             {
-                                str2 = "<color=red>" + Localization.Text.Get((uint)10035) + "</color>";
-                                __instance.m_playerReports[index].SetColor(color1);
+                                medicalStatus = "<color=red>" + Localization.Text.Get(10035) + "</color>";
+                                __instance.m_playerReports[index].SetColor(dimmedColor);
                             }
                         }
 
-                        string str3 = __instance.RandAmount();
+                        string infectionStatus = __instance.RandAmount();
 
-                        if (returnValue != null)
+                        if (playerAgent != null)
                         {
-                            float infection = returnValue.Damage.Infection;
+                            float infection = playerAgent.Damage.Infection;
                             
                             // Infection bands, highest first: above 0.85, above 0.5, above 0, and
                             // zero or below.
-                            if ((double)infection <= 0.850000023841858)
-                                str3 = (double)infection <= 0.5 ? 
-                                    (double)infection <= 0.0 ? 
-                                        Localization.Text.Get((uint)10039) 
-                                        : Localization.Text.Get((uint)10038) 
-                                    : Localization.Text.Get((uint)10037);
+                            if (infection <= 0.85f)
+                                infectionStatus = infection <= 0.5f ? 
+                                    infection <= 0f ? 
+                                        Localization.Text.Get(10039) 
+                                        : Localization.Text.Get(10038) 
+                                    : Localization.Text.Get(10037);
                             else
-                                str3 = Localization.Text.Get((uint)10036);
+                                infectionStatus = Localization.Text.Get(10036);
                         }
 
-                        string str4 = 
+                        string evaluation = 
                             "<size=150%><nobr>" 
-                            + Localization.Text.Get((uint)10040) 
+                            + Localization.Text.Get(10040) 
                             + "</nobr></size>\n" 
                             + Localization.Text.Format(10041U, 
                                 new Il2CppSystem.Object[1]
                                 {
                                     (Il2CppSystem.Object) ("<color=white>" 
-                                    + str2 + "</color>\n")
+                                    + medicalStatus + "</color>\n")
                                 })
                             + Localization.Text.Format(10042U, 
                                 new Il2CppSystem.Object[1]
                                 {
                                     (Il2CppSystem.Object) ("<color=white>"
-                                    + str3 + "</color>\n")
+                                    + infectionStatus + "</color>\n")
                                 })
                             + Localization.Text.Format(10043U, 
                                 new Il2CppSystem.Object[1]
@@ -309,14 +306,14 @@ namespace UpdatedExtraSettings.Patches
                                     (Il2CppSystem.Object) ("<color=white>" 
                                     + __instance.RandAmount() + "</color>\n")
                                 });
-                            __instance.m_playerReports[index].m_gear.text = str1;
-                            __instance.m_playerReports[index].m_eval.text = str4;
+                            __instance.m_playerReports[index].m_gear.text = gearText;
+                            __instance.m_playerReports[index].m_eval.text = evaluation;
                             // Reports are staggered 0.2 s apart by slot index. For example, slot 2
                             // appears 0.4 s after m_time_playerReports.
                             CoroutineManager.BlinkIn(
                                 __instance.m_playerReports[index].gameObject, 
                                 __instance.m_time_playerReports 
-                                + (float)index * 0.2f);
+                                + index * 0.2f);
                     }
                 }
 
@@ -329,15 +326,15 @@ namespace UpdatedExtraSettings.Patches
 
             // The main layer is always treated as present. The secondary and third layers count
             // only if the expedition has them, and their cleared flags stay false otherwise.
-            bool flag1 = true;
-            bool flag2 = RundownManager.HasSecondaryLayer(
+            bool hasMain = true;
+            bool hasSecond = RundownManager.HasSecondaryLayer(
                 RundownManager.ActiveExpedition);
-            bool flag3 = RundownManager.HasThirdLayer(
+            bool hasThird = RundownManager.HasThirdLayer(
                 RundownManager.ActiveExpedition);
-            bool flag4 = WardenObjectiveManager.CurrentState.main_status 
+            bool clearMain = WardenObjectiveManager.CurrentState.main_status 
                 == eWardenObjectiveStatus.WardenObjectiveCompleted;
-            bool flag5 = false;
-            bool flag6 = false;
+            bool clearSecond = false;
+            bool clearThird = false;
             int iconsCounter = 0;
             float width = 400f;
 
@@ -346,37 +343,37 @@ namespace UpdatedExtraSettings.Patches
             CoroutineManager.BlinkIn(
                 __instance.m_sectorHeader, __instance.m_time_sectorHeader);
 
-            if (flag2)
-                flag5 = WardenObjectiveManager.CurrentState.second_status 
+            if (hasSecond)
+                clearSecond = WardenObjectiveManager.CurrentState.second_status 
                     == eWardenObjectiveStatus.WardenObjectiveCompleted;
-            if (flag3)
-                flag6 = WardenObjectiveManager.CurrentState.third_status 
+            if (hasThird)
+                clearThird = WardenObjectiveManager.CurrentState.third_status 
                     == eWardenObjectiveStatus.WardenObjectiveCompleted;
 
             PluginInfo.PluginSetup.LogSource
                 .LogDebug("CM_PageExpeditionSuccess.OnEnable, hasMain: " 
-                + flag1 + " hasSecond: " + flag2 + " hasThird: " + flag3 
-                + " clearMain: " + flag4 + " clearSecond: " + flag5 
-                + " clearThird: " + flag6);
+                + hasMain + " hasSecond: " + hasSecond + " hasThird: " + hasThird 
+                + " clearMain: " + clearMain + " clearSecond: " + clearSecond 
+                + " clearThird: " + clearThird);
 
             // PlaceSectorIcon is passed iconsCounter by ref. The order main, secondary, third
             // therefore sets each icon's slot, and the final count positions the all-cleared icon.
             __instance.PlaceSectorIcon(__instance.m_sectorIconMain, 
-                LG_LayerType.MainLayer, flag1, flag4, width, ref iconsCounter);
+                LG_LayerType.MainLayer, hasMain, clearMain, width, ref iconsCounter);
             __instance.PlaceSectorIcon(__instance.m_sectorIconSecond, 
-                LG_LayerType.SecondaryLayer, flag2, flag5, width, ref iconsCounter);
+                LG_LayerType.SecondaryLayer, hasSecond, clearSecond, width, ref iconsCounter);
             __instance.PlaceSectorIcon(__instance.m_sectorIconThird, 
-                LG_LayerType.ThirdLayer, flag3, flag6, width, ref iconsCounter);
+                LG_LayerType.ThirdLayer, hasThird, clearThird, width, ref iconsCounter);
 
             __instance.m_sectorIconAllCompleted.SetupAsFinishedAll(
                 __instance.transform, 0.5f, true);
             // The all-cleared icon sits after the last placed icon. With three icons it is at x =
             // 3 * 400 = 1200.
             __instance.m_sectorIconAllCompleted.SetPosition(
-                new Vector2((float)iconsCounter * width, 0.0f));
+                new Vector2(iconsCounter * width, 0.0f));
                 // The all-cleared badge needs all three layers cleared and no checkpoint used. A
                 // level without a secondary or third layer never shows it.
-                if (flag4 && flag5 && flag6 && checkpointUsage == 0)
+                if (clearMain && clearSecond && clearThird && checkpointUsage == 0)
                     __instance.m_sectorIconAllCompleted
                         .BlinkIn(__instance.m_time_allSectorsCleared);
                 else
@@ -425,7 +422,7 @@ namespace UpdatedExtraSettings.Patches
                 // the completed count and {1} the needed count; the subobjective wraps both in
                 // orange tags.
                 var header = 
-                    string.Format((string)UpdatedExtraSettings
+                    string.Format(UpdatedExtraSettings
                     .Managers.PowerOnZones.PowerZoneObjectiveManager
                         .Current.configData.ObjectiveHeader.ToUpper(), 
                             UpdatedExtraSettings.Managers.PowerOnZones
@@ -434,7 +431,7 @@ namespace UpdatedExtraSettings.Patches
                                 .PowerZoneObjectiveManager.Current
                                     .configData.AmountNeeded);
                 var subObjective = 
-                    string.Format((string)
+                    string.Format(
                         UpdatedExtraSettings.Managers.PowerOnZones
                         .PowerZoneObjectiveManager.Current.configData
                             .SubObjectiveText.ToUpper(), 
