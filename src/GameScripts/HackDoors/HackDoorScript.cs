@@ -125,8 +125,7 @@ namespace UpdatedExtraSettings.GameScripts.HackDoors
                 genericHack.OnHackingMiss += (Il2CppSystem.Action<AIG_CourseNode>)((node) =>
                 {
                     soundPlayer.Post(AK.EVENTS.APEX_PUZZLE_START_ALARM, true);
-                    ushort tmp;
-                    Mastermind.Current.TriggerSurvivalWave(node, waveID, popID, out tmp);
+                    Mastermind.Current.TriggerSurvivalWave(node, waveID, popID, out _);
                 });
             }
         }
