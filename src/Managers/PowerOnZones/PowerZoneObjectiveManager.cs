@@ -196,7 +196,6 @@ namespace UpdatedExtraSettings.Managers.PowerOnZones
             float timeToDisplayMainObjective = configData.TimeToDisplay / formattedHeader.Length;
             float timeToDisplaySubObjective = configData.TimeToDisplay / formattedSubObjective.Length;
             string newString = "";
-            string Header = configData.ObjectiveHeader;
             foreach (char character in formattedHeader)
             {
                 newString += character.ToString();
@@ -205,7 +204,6 @@ namespace UpdatedExtraSettings.Managers.PowerOnZones
                 yield return new WaitForSeconds(timeToDisplayMainObjective);
             }    
             newString = "";
-            Header = configData.SubObjectiveText;
             foreach(char character in formattedSubObjective)
             {
                 newString += character.ToString();
