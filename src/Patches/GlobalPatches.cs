@@ -112,7 +112,7 @@ namespace UpdatedExtraSettings.Patches
     }
 
     [HarmonyPatch(typeof(WorldEventManager), nameof(WorldEventManager.ExecuteEvent))]
-    public static class WorldEventManager_ExecuteEvent_Test
+    public static class WorldEventManager_ExecuteEvent
     {
         public static bool Prefix(WardenObjectiveEventData eData, ref float currentDuration)
         {
