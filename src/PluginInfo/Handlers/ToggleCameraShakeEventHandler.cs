@@ -27,7 +27,7 @@ namespace UpdatedExtraSettings.PluginInfo.Handlers
         {
             PluginSetup.LogSource.LogDebug("Triggering CameraShakeEffect Event | Duration: " + data.ExtraData.CameraShakeInfo.Duration);
 
-            var b = data.ExtraData.CameraShakeInfo;
+            var shakeInfo = data.ExtraData.CameraShakeInfo;
 
             // Unity's null check also catches a destroyed object, so a new one is made if the old
             // one was destroyed.
@@ -36,16 +36,16 @@ namespace UpdatedExtraSettings.PluginInfo.Handlers
                 CameraShake = new GameObject("CameraShake_Player");
                 CameraShake.transform.parent = PlayerManager.GetLocalPlayerAgent().transform;
                 CameraShake.transform.localPosition = new Vector3(0, 0, 0);
-                CameraShakeEffect cameraShake = CameraShake.AddComponent<CameraShakeEffect>();
+                CameraShake.AddComponent<CameraShakeEffect>();
             }
 
             CameraShakeEffect cameraShakeEffect = CameraShake.GetComponent<CameraShakeEffect>();
-            cameraShakeEffect.Radius = b.Radius;
-            cameraShakeEffect.Duration = b.Duration;
-            cameraShakeEffect.Amplitude = b.Amplitude;
-            cameraShakeEffect.Frequency = b.Frequency;
-            cameraShakeEffect.PlayOnEnable = b.PlayOnEnable;
-            cameraShakeEffect.directional = b.Directional;
+            cameraShakeEffect.Radius = shakeInfo.Radius;
+            cameraShakeEffect.Duration = shakeInfo.Duration;
+            cameraShakeEffect.Amplitude = shakeInfo.Amplitude;
+            cameraShakeEffect.Frequency = shakeInfo.Frequency;
+            cameraShakeEffect.PlayOnEnable = shakeInfo.PlayOnEnable;
+            cameraShakeEffect.directional = shakeInfo.Directional;
             cameraShakeEffect.Play();
         }
     }
