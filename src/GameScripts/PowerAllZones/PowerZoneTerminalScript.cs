@@ -103,8 +103,8 @@ namespace UpdatedExtraSettings.GameScripts.PowerAllZones
 
                     ExtraManager.SyncGenerateRandomNumber(0, ExtraManager.GetMaxTerminalsInZone(config.VerificationTerminalPlacement));
                    
-                    int s = config.VerificationTerminalPlacement.Random ? ExtraManager.SyncedNumber : config.VerificationTerminalPlacement.GenTermIndex;
-                    verificationTerminal = ExtraManager.GetTerminalFromIndex(config.VerificationTerminalPlacement, s);
+                    int terminalIndex = config.VerificationTerminalPlacement.Random ? ExtraManager.SyncedNumber : config.VerificationTerminalPlacement.GenTermIndex;
+                    verificationTerminal = ExtraManager.GetTerminalFromIndex(config.VerificationTerminalPlacement, terminalIndex);
 
                     // Normal rule, unlike OnlyOnce, so a wrong code can be retried; VerifyCode
                     // checks the parameter.
