@@ -60,13 +60,13 @@ namespace UpdatedExtraSettings.Patches.ActionClasses
 				{
                     // Instances are picked by position in the dictionary's key order, so the
                     // config indices depend on instance setup order.
-                    var cp = CoresPerInstances[configs[i].ChainedPuzzleID].Keys.ToList();
+                    var puzzleInstances = CoresPerInstances[configs[i].ChainedPuzzleID].Keys.ToList();
 
                     for (int k = 0; k < configs[i].ConnectedScans.Count; k++)
                     {
                         // One manager per connected group; every core in that group is registered
                         // to it so they progress together.
-                        ClusterScanManager scanManager = new(cp[configs[i].TargetChainedPuzzleInstanceIndex]);
+                        ClusterScanManager scanManager = new(puzzleInstances[configs[i].TargetChainedPuzzleInstanceIndex]);
                         for (int j = 0; j < configs[i].ConnectedScans[k].Count; j++)
                         {
                             var info = configs[i].ConnectedScans[k][j];
@@ -99,8 +99,8 @@ namespace UpdatedExtraSettings.Patches.ActionClasses
             }
             else
             {
-                var dictdoer = new Dictionary<ChainedPuzzleInstance, List<CoreInfo>> { { owner, new() { new(cores) } } };
-                CoresPerInstances.Add(owner.Data.persistentID, dictdoer);
+                var coresPerInstance = new Dictionary<ChainedPuzzleInstance, List<CoreInfo>> { { owner, new() { new(cores) } } };
+                CoresPerInstances.Add(owner.Data.persistentID, coresPerInstance);
             }
         }
 
@@ -120,8 +120,8 @@ namespace UpdatedExtraSettings.Patches.ActionClasses
             }
             else
             {
-                var dictdoer = new Dictionary<ChainedPuzzleInstance, List<CoreInfo>> { { owner, new () { new(cores) } } };
-                CoresPerInstances.Add(owner.Data.persistentID, dictdoer);
+                var coresPerInstance = new Dictionary<ChainedPuzzleInstance, List<CoreInfo>> { { owner, new () { new(cores) } } };
+                CoresPerInstances.Add(owner.Data.persistentID, coresPerInstance);
             }
         }
 
